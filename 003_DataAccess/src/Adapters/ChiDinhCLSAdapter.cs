@@ -5,8 +5,6 @@ using DataAccess.Entities;
 using LibraryApp;
 using Npgsql;
 using NpgsqlTypes;
-using DataAccess.Implements.ChiDinhCLSImpl;
-using DataAccess.Implements;
 
 namespace DataAccess.Adapters
 {
@@ -329,7 +327,7 @@ namespace DataAccess.Adapters
                                 chidinhcls.Manv,dt["macls"], dt["soluong"], dt["dongia"], dt["giabh"],dt["chenhlech"], (bool) dt["dichvu"] ? 1 : 0, (bool) dt["miengiam"] ? 1 :0, dt["ptmiengiam"],
                                 dt["thanhtienmg"], dt["thanhtien"], chidinhcls.Taikhoan, chidinhcls.Tenmay, chidinhcls.Thangkt, chidinhcls.Namkt, dt["stt"],
                                 chidinhcls.Tinhtrang, dt["bhyt"], dt["ktcao"],dt["ldanh"],dt["pttraituyen"],chidinhcls.Maicd,chidinhcls.Kqcdoan,chidinhcls.Mathe, dt["chiphint"],
-                                     dt["tile"],dt["giabhdm"],chidinhcls.Manoigt,chidinhcls.Maicdp,chidinhcls.Kqcdoanp, DH2.Xml.CheckDinhSuat(dt["macls"]?.ToString() ?? "", 0)
+                                     dt["tile"],dt["giabhdm"],chidinhcls.Manoigt,chidinhcls.Maicdp,chidinhcls.Kqcdoanp, DH2.Xml.CheckDinhSuat(dt["macls"]?.ToString() ?? "", 0), idc
                                         },
                                                     trans);
                                 }

@@ -2,11 +2,8 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using Npgsql;
-using OTHLIBRARY;
 using System.Linq;
 using OTH;
-using OTH.SQL;
-using OTH.Common;
 
 namespace DataAccess.Adapters
 {

@@ -18,7 +18,7 @@ using System.Linq;
 namespace DataAccess.Adapters
 
 {
-    public class DmBenhNhanAdapter : PgFunctions
+    public partial class DmBenhNhanAdapter : PgFunctions
 
     {
 

@@ -10,11 +10,8 @@ namespace DataAccess.Adapters
 	/// <summary>
 	/// CSDL Bệnh nhân
 	/// </summary>
-	public class DmBenhNhanAdapter : PgFunctions
+	public partial class DmBenhNhanAdapter : PgFunctions
 	{
-		NpgsqlDataAdapter da;
-		NpgsqlCommand cmd;
-		DataTable dt;
 
 		/// <summary>
 		/// Returns one row per unit, test, unit price, insured flag and service flag for outpatient

@@ -10,12 +10,8 @@ namespace DataAccess.Adapters
     /// Data access for patient-related queries on the PostgreSQL connection inherited from
     /// PgFunctions. The fields are reused across calls on the same instance.
     /// </summary>
-    public class DmBenhNhanAdapter : PgFunctions
+    public partial class DmBenhNhanAdapter : PgFunctions
     {
-        NpgsqlDataAdapter da;
-        NpgsqlCommand cmd;
-        DataTable dt;
-        DmBenhNhan benhnhan;
 
         /// <summary>
         /// Accepts only a comma-separated list of single-quoted strings or plain decimal numbers,

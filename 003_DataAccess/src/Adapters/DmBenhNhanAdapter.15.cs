@@ -1,5 +1,3 @@
-using DataAccess.Constant;
-using DataAccess.Core;
 using LibraryApp;
 using Npgsql;
 using NpgsqlTypes;

@@ -311,6 +311,24 @@ namespace DataAccess.Adapters
         }
 
         /// <summary>
+        /// The booking-time column that GetBenhNhanWeb puts before chuan_sql: the booked time slot
+        /// of datlichkham.dangkykol when pKol, else ''. Both forms end with a comma.
+        /// </summary>
+        private string GetThoiGianDatLich(string pAlias, bool pKol)
+        {
+            return pKol ? " COALESCE(" + pAlias + ".timeslot::text, '') AS thoigiandatlich, " : " '' AS thoigiandatlich, ";
+        }
+
+        /// <summary>
+        /// " AND" the column's date equals the day of pNgay; the command binds no parameter, so the
+        /// day is written into the text.
+        /// </summary>
+        private string GetWhereNgayKham(ref DateTime pNgay, string pColumn)
+        {
+            return " AND " + pColumn + "::date = '" + pNgay.ToString("yyyy-MM-dd") + "'::date ";
+        }
+
+        /// <summary>
         /// Lists paid company health-check bookings (thanhtoan 1) that are not yet registered and
         /// whose mabn has no psdangky row on the calendar day of pNgay. With pMadvhd empty, every
         /// company whose khoa is false is included.

@@ -4,23 +4,12 @@ using System.Data;
 using System.Text.RegularExpressions;
 using Npgsql;
 using NpgsqlTypes;
-using LibraryApp.DataAccess;
 #endregion
 
 namespace DataAccess.Adapters
 {
-    public class DmBenhNhanAdapter : PgFunctions
+    public partial class DmBenhNhanAdapter : PgFunctions
     {
-        #region Fields
-
-        /// <summary>
-        /// These are shared across calls and replaced on each one, so a single instance must not
-        /// run two queries at once.
-        /// </summary>
-        private NpgsqlDataAdapter da;
-        private NpgsqlCommand cmd;
-        private DataTable dt;
-        #endregion
 
         #region Methods
         public DataTable GetLuotKhamBenhTheoChucVu(DateTime pTuNgay, DateTime pDenNgay, string pMaPhong, string pThangKT, string pDoiTuong)

@@ -5,7 +5,6 @@ using System.Data.OleDb;
 using System.Collections;
 using Npgsql;
 using NpgsqlTypes;
-using DataAccess.DataContracts;
 using LibraryApp;
 
 namespace DataAccess.Adapters
@@ -443,25 +442,6 @@ namespace DataAccess.Adapters
             {
                 throw ex;
             }
-        }
-
-        private static string[] TachDanhSachMa(string pDanhSach)
-        {
-            string[] items = pDanhSach.Split(',');
-            for (int i = 0; i < items.Length; i++)
-            {
-                string s = items[i].Trim();
-                // Each comma-separated code is trimmed, and if it is wrapped in single quotes the
-                // quotes are stripped and doubled quotes are collapsed. "'P01', 'P''2'" becomes
-                // ["P01", "P'2"]. Unquoted codes are kept as they are, and an empty segment stays
-                // an empty string.
-                if (s.Length >= 2 && s.StartsWith("'") && s.EndsWith("'"))
-                {
-                    s = s.Substring(1, s.Length - 2).Replace("''", "'");
-                }
-                items[i] = s;
-            }
-            return items;
         }
 
         public DataTable GetSoPhauThuatThuThuat(int pTuNgay, int pDenNgay, string pThangKT, string pNamKT, string pMadv, string pMaPhong, bool pLoaiClsKhongThanh, string pSo)

@@ -3,7 +3,6 @@ using System.Data;
 using Npgsql;
 using DataAccess.Entities;
 using System.Linq;
-using OTHappcode.DataAccess;
 
 namespace DataAccess.Adapters
 {

@@ -3,8 +3,6 @@ using DataAccess.Entities;
 using LibraryApp;
 using Npgsql;
 using NpgsqlTypes;
-using OTH.Common;
-using OTH.SQL;
 
 namespace DataAccess.Adapters
 {

@@ -1,5 +1,4 @@
 using Npgsql;
-using OTHFunctionComon;
 using System;
 using System.Collections.Generic;
 using System.Data;

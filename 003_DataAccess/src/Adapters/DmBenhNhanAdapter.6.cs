@@ -1,9 +1,5 @@
-using Common;
 using System;
 using System.Linq;
-using OTH.Common;
-using OTH.SQL;
-using DH2.Xml;
 using Npgsql;
 using System.Data.SqlClient;
 using System.Data.SqlTypes;

@@ -11,13 +11,8 @@ namespace DataAccess.Adapters
     /// two calls at the same time, and a returned table is the same object the field holds until
     /// the next call.
     /// </summary>
-    public class DmBenhNhanAdapter: PgFunctions
+    public partial class DmBenhNhanAdapter: PgFunctions
     {
-        NpgsqlTransaction trans = default(NpgsqlTransaction);
-        NpgsqlDataAdapter da = default(NpgsqlDataAdapter);
-        NpgsqlCommand cmd = default(NpgsqlCommand);
-        DataTable dt = default(DataTable);
-        DmBenhNhan benhnhan = default (DmBenhNhan);
         #region IAdapter Members
         /// <summary>
         /// Always returns false without touching the database.

@@ -82,7 +82,7 @@ namespace DataAccess.Adapters
                 // tiepnhan are excluded.
                 s += " AND COALESCE(dk.tiepnhan,'') = '' ";
                 // pDoiTuong == "" means no payment-category filter. A null pDoiTuong is not equal
-                // to "", so it still adds the ANY clause, and TachDanhSachMa then binds an empty
+                // to "", so it still adds the ANY clause, and TachDanhSachMaDoiTuong then binds an empty
                 // array, which matches no row.
                 if (pDoiTuong != "")
                 {
@@ -116,7 +116,7 @@ namespace DataAccess.Adapters
                     // The code list is bound as a text[] parameter, not joined into the SQL
                     // string. The number of codes never changes the statement text. Example:
                     // "1,'3', 5" binds {"1","3","5"}.
-                    cmd.Parameters.Add(new NpgsqlParameter("dsmadt", NpgsqlTypes.NpgsqlDbType.Array | NpgsqlTypes.NpgsqlDbType.Text)).Value = TachDanhSachMa(pDoiTuong);
+                    cmd.Parameters.Add(new NpgsqlParameter("dsmadt", NpgsqlTypes.NpgsqlDbType.Array | NpgsqlTypes.NpgsqlDbType.Text)).Value = TachDanhSachMaDoiTuong(pDoiTuong);
                 }
                 da = new NpgsqlDataAdapter(cmd);
                 dt.TableName = "luotdangkytheophong";
@@ -209,7 +209,7 @@ namespace DataAccess.Adapters
                 }
                 if (pDoiTuong != "")
                 {
-                    cmd.Parameters.Add(new NpgsqlParameter("dsmadt", NpgsqlTypes.NpgsqlDbType.Array | NpgsqlTypes.NpgsqlDbType.Text)).Value = TachDanhSachMa(pDoiTuong);
+                    cmd.Parameters.Add(new NpgsqlParameter("dsmadt", NpgsqlTypes.NpgsqlDbType.Array | NpgsqlTypes.NpgsqlDbType.Text)).Value = TachDanhSachMaDoiTuong(pDoiTuong);
                 }
                 da = new NpgsqlDataAdapter(cmd);
                 dt.TableName = "luotkhambenhtheophong";
@@ -296,7 +296,7 @@ namespace DataAccess.Adapters
                 }
                 if (pDoiTuong != "")
                 {
-                    cmd.Parameters.Add(new NpgsqlParameter("dsmadt", NpgsqlTypes.NpgsqlDbType.Array | NpgsqlTypes.NpgsqlDbType.Text)).Value = TachDanhSachMa(pDoiTuong);
+                    cmd.Parameters.Add(new NpgsqlParameter("dsmadt", NpgsqlTypes.NpgsqlDbType.Array | NpgsqlTypes.NpgsqlDbType.Text)).Value = TachDanhSachMaDoiTuong(pDoiTuong);
                 }
                 da = new NpgsqlDataAdapter(cmd);
                 dt.TableName = "luotnhapvientheophong";
@@ -378,7 +378,7 @@ namespace DataAccess.Adapters
                 }
                 if (pDoiTuong != "")
                 {
-                    cmd.Parameters.Add(new NpgsqlParameter("dsmadt", NpgsqlTypes.NpgsqlDbType.Array | NpgsqlTypes.NpgsqlDbType.Text)).Value = TachDanhSachMa(pDoiTuong);
+                    cmd.Parameters.Add(new NpgsqlParameter("dsmadt", NpgsqlTypes.NpgsqlDbType.Array | NpgsqlTypes.NpgsqlDbType.Text)).Value = TachDanhSachMaDoiTuong(pDoiTuong);
                 }
                 da = new NpgsqlDataAdapter(cmd);
                 dt.TableName = "luotchuyenvientheophong";
@@ -454,7 +454,7 @@ namespace DataAccess.Adapters
         /// <summary>
         /// Tach danh sach ma doi tuong (phan cach bang dau phay) thanh mang
         /// </summary>
-        private static string[] TachDanhSachMa(string pDanhSach)
+        private static string[] TachDanhSachMaDoiTuong(string pDanhSach)
         {
             if (pDanhSach == null)
             {

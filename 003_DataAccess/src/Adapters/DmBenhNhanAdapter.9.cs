@@ -1,10 +1,7 @@
 using OTH.Adapter;
-using OTH.Common.Clauses;
-using OTH.Common.Result;
 using System;
 using System.Data;
 using System.Data.Common;
-using DataAccess.Utils;
 
 using Npgsql;
 

@@ -1,4 +1,3 @@
-using Common;
 using DataAccess.Entities;
 using LibraryApp;
 using Npgsql;

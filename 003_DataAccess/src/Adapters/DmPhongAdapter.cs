@@ -6,7 +6,6 @@ using System.Data;
 using DataAccess.Entities;
 using Npgsql;
 using LibraryApp;
-using DataAccess.Report;
 using System.Collections;
 using OTH;
 

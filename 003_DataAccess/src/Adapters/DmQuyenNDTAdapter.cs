@@ -339,7 +339,7 @@ namespace DataAccess.Adapters
                 string pKyHieu, string pThangkt, string pNamkt, string pSoPhieu, string pNoict,
                 string pLydo, int pSoNgay, DateTime pTungay, DateTime pDenngay,
                 string pMaThe, int pNamSinh, string pSoBhxh,string pManv,
-                string pMadd,string pMaba, string pIdDienBien)
+                string pMadd,string pMaba, string pIdDienBien, int pTuanThai)
         {
             try
             {
@@ -365,6 +365,7 @@ namespace DataAccess.Adapters
                 sql += "     makb = :makb,";
                 sql += "     maba = :maba,";
                 sql += "     iddienbien = :iddienbien,";
+                sql += "     tuanthai = :tuanthai,";
                 sql += "     madd = :madd";
                 sql += " WHERE quyen = :quyen and kyhieu = :kyhieu and sophieu = :sophieu;";
 
@@ -387,6 +388,7 @@ namespace DataAccess.Adapters
                 cmd.Parameters.AddWithValue("manv", pManv);
                 cmd.Parameters.AddWithValue("maba", pMaba);
                 cmd.Parameters.AddWithValue("iddienbien", pIdDienBien);
+                cmd.Parameters.AddWithValue("tuanthai", pTuanThai);
                 cmd.Parameters.AddWithValue("madd", pMadd);
                 cmd.Transaction = trans;
                 cmd.ExecuteNonQuery();
@@ -544,7 +546,7 @@ namespace DataAccess.Adapters
                 string pKyHieu, string pThangkt, string pNamkt, string pSoPhieu, string pNoict,
                 string pLydo, int pSoNgay, DateTime pTungay, DateTime pDenngay,
                 string pMaThe, int pNamSinh, string pMaDv, string pTenMay,
-                string pSoBhxh, string pManv, string pMadd ,string pMaba, string pIdDienBien)
+                string pSoBhxh, string pManv, string pMadd ,string pMaba, string pIdDienBien, int pTuanThai)
         {
             try
             {
@@ -552,10 +554,10 @@ namespace DataAccess.Adapters
                 sql = "";
                 sql = sql + " INSERT INTO " + ClsTableName.tbl_c_nghiduongthai + " (mabn, makb, quyen, kyhieu, ngaylap, thangkt, namkt,";
                 sql += "                             sophieu, noict, lydo, songay, tungay, denngay, xoa, mathe, namsinh, madv, tenmay,";
-                sql += "                             sobhxh, manv, madd, maba, iddienbien) ";
+                sql += "                             sobhxh, manv, madd, maba, iddienbien, tuanthai) ";
                 sql += " VALUES(:mabn, :makb, :quyen, :kyhieu, :ngaylap, :thangkt, :namkt,";
                 sql += "                             :sophieu, :noict, :lydo, :songay, :tungay, :denngay, 0, :mathe, :namsinh, :madv, :tenmay,";
-                sql += "                             :sobhxh, :manv, :madd, :maba, :iddienbien); ";
+                sql += "                             :sobhxh, :manv, :madd, :maba, :iddienbien, :tuanthai); ";
                 sql = sql + " update " + ClsTableName.tbl_dmquyenndt;
                 // sohientai is set to this number even when the number is lower than the current
                 // one.
@@ -585,6 +587,7 @@ namespace DataAccess.Adapters
                 cmd.Parameters.Add(new NpgsqlParameter("madd", NpgsqlDbType.Varchar)).Value = pMadd;
                 cmd.Parameters.Add(new NpgsqlParameter("maba", NpgsqlDbType.Varchar)).Value = pMaba;
                 cmd.Parameters.Add(new NpgsqlParameter("iddienbien", NpgsqlDbType.Varchar)).Value = pIdDienBien;
+                cmd.Parameters.Add(new NpgsqlParameter("tuanthai", NpgsqlDbType.Integer)).Value = pTuanThai;
                 cmd.Transaction = trans;
                 cmd.ExecuteNonQuery();
                 trans.Commit();
@@ -599,7 +602,7 @@ namespace DataAccess.Adapters
                 string pKyHieu, string pThangkt, string pNamkt, string pSoPhieu, string pNoict,
                 string pLydo, int pSoNgay, DateTime pTungay, DateTime pDenngay,
                 string pMaThe, int pNamSinh, string pMaDv, string pTenMay,
-                string pSoBhxh, string pManv, string pMadd ,string pMaba, string pIdDienBien)
+                string pSoBhxh, string pManv, string pMadd ,string pMaba, string pIdDienBien, int pTuanThai)
         {
             try
             {
@@ -623,6 +626,7 @@ namespace DataAccess.Adapters
                 sql += "     quyen = :quyen,";
                 sql += "     kyhieu = :kyhieu,";
                 sql += "     sophieu = :sophieu,";
+                sql += "     tuanthai = :tuanthai,";
                 sql += "     madd = :madd";
                 // Plain '=' here does not match NULL maba or iddienbien, unlike the COALESCE
                 // lookup in GetPhieuNghiDt, so rows holding NULL there are not updated. The
@@ -652,6 +656,7 @@ namespace DataAccess.Adapters
                 cmd.Parameters.Add(new NpgsqlParameter("maba", NpgsqlDbType.Varchar)).Value = pMaba;
                 cmd.Parameters.Add(new NpgsqlParameter("iddienbien", NpgsqlDbType.Varchar)).Value = pIdDienBien;
                 cmd.Parameters.Add(new NpgsqlParameter("madd", NpgsqlDbType.Varchar)).Value = pMadd;
+                cmd.Parameters.Add(new NpgsqlParameter("tuanthai", NpgsqlDbType.Integer)).Value = pTuanThai;
                 cmd.Transaction = trans;
                 cmd.ExecuteNonQuery();
                 trans.Commit();

@@ -3,7 +3,6 @@ using System.Collections;
 using LibraryApp;
 using Npgsql;
 using System.Data.SqlClient;
-using OTH.SQL;
 
 namespace DataAccess.Adapters
 {

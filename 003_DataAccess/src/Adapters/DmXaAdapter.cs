@@ -4,12 +4,9 @@ using System.Data;
 using LibraryApp;
 using Npgsql;
 using NpgsqlTypes;
-using OTH.SQL;
 using OTH.Adapter;
 using OTH.Adapter.Common;
-using OTH.Common;
 using DataAccess.Entities;
-using OTH.Model.FHI;
 using DH.XML4750.Adapters;
 
 namespace DataAccess.Adapters

@@ -3,7 +3,6 @@ using Npgsql;
 using LibraryApp;
 using NpgsqlTypes;
 using DataAccess.Entities;
-using OTH.SQL;
 
 namespace DataAccess.Adapters
 {

@@ -1693,6 +1693,22 @@ namespace DataAccess.Adapters
         }
 
         /// <summary>
+        /// Cập nhật địa chỉ (mã xã và địa chỉ) của bệnh nhân
+        /// </summary>
+        public bool UpdateDiaChi(string pMabn, string pMaXa, string pDiaChi)
+        {
+            string sql = "";
+            sql += " update " + ClsTableName.tbl_dmbenhnhan;
+            sql += " set maxa = :maxa, diachi = :diachi";
+            sql += " WHERE mabn = :mabn";
+            cmd = new NpgsqlCommand(sql, bsConn);
+            cmd.Parameters.AddWithValue("mabn", pMabn);
+            cmd.Parameters.AddWithValue("maxa", pMaXa);
+            cmd.Parameters.AddWithValue("diachi", pDiaChi);
+            return cmd.ExecuteNonQuery() > 0;
+        }
+
+        /// <summary>
         /// Cập nhật trạng thái hình thức đăng ký
         /// </summary>
         /// <param name="pMabn"></param>
