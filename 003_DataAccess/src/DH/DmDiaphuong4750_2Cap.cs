@@ -3,9 +3,10 @@ using OTH.Adapter.Common;
 namespace DH.XML4750.Adapters
 {
     /// <summary>
-    /// The commune catalogue current.dmxa4750 with its two-level (province, commune) rows.
+    /// The commune catalogue current.dmxa4750 with its two-level (province, commune) rows: the
+    /// filters DmXaAdapter uses. The pickers over it stand in HosReg's class of the same name.
     /// </summary>
-    public static partial class DmDiaphuong4750_2Cap
+    internal static class DmDiaphuong4750_2Cap
     {
         /// <summary>
         /// The filter on the administrative level that the dmdiaphuong setting picks: "1" keeps the
