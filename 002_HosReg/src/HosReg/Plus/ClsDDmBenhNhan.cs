@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Data;
 using LibraryApp;
+using DataAccess;
 
 using Npgsql;
 using NpgsqlTypes;
@@ -451,7 +452,7 @@ WHERE COALESCE(PS.tiepnhan, '') =''
                 if (pTrung)
                 {
                     sSQL = @" SELECT BH.mathe, BH.ngaybd, BH.ngaykt, BN.mabn, BN.holot, BN.ten, BN.diachi, BN.ngaysinh, (case when BN.gioitinh = 1 then 'Nam' else 'Nữ' end) as gioitinh, BH.ngaycuoi, COALESCE(BH.songay, 0) as songay";
-                    sSQL = sSQL + " FROM (select mabn, A.mathe, A.ngaybd, A.ngaykt, A.ngaycuoi from " + ClsTableName.tbl_dmthebhyt + " AS A, ";
+                    sSQL = sSQL + " FROM (select mabn, A.mathe, A.ngaybd, A.ngaykt, A.ngaycuoi, A.songay from " + ClsTableName.tbl_dmthebhyt + " AS A, ";
                     sSQL += "        (select mathe, count(mathe) as sl";
                     sSQL = sSQL + "         from " + ClsTableName.tbl_dmthebhyt;
                     sSQL += "         group by mathe";
@@ -729,7 +730,7 @@ WHERE COALESCE(PS.tiepnhan, '') =''
                     //--------------------------
                     // Tìm theo số phiếu
                     //--------------------------
-                    sSQL += @" SELECT DISTINCT PS.mabn, PS.makb, PS.makb as id, COALESCE(PS.maba,'') as maba, PS.taikhoan, PS.maphong, BN.holot, BN.ten, PS.mathe, PS.tuyen, BN.nhom_mau, PS.dain, PS.ngaybd, PS.ngaykt, PS.mabvdk, bvdk.tenbv as tenbvdk, PS.bant, ";
+                    sSQL += @" SELECT DISTINCT PS.mabn, PS.makb, PS.makb as id, COALESCE(PS.maba,'') as maba, PS.taikhoan, PS.maphong, BN.holot, BN.ten, PS.mathe, PS.tuyen, BN.nhom_mau, PS.dain, PS.ngaybd, PS.ngaykt, PS.mabvdk, bvdk.tenbv as tenbvdk, PS.bant, PS.ngaymienct, ";
                     sSQL += @"          false as chon";
                     sSQL = sSQL + " FROM " + ClsTableName.tbl_c_psdangky + " AS PS ";
                     sSQL = sSQL + @" LEFT JOIN " + ClsTableName.tbl_dmbenhnhan + " AS BN ON PS.mabn = BN.mabn ";
@@ -761,7 +762,7 @@ WHERE COALESCE(PS.tiepnhan, '') =''
                     //--------------------------
                     // Tìm theo số bệnh án
                     //--------------------------
-                    sSQL += @" SELECT DISTINCT NT.mabn, NT.maba as makb, NT.makb as id,NT.maba, BN.holot, BN.ten, BN.ngaysinh, BN.nhom_mau, NT.ravien,";
+                    sSQL += @" SELECT DISTINCT NT.mabn, NT.maba as makb, NT.makb as id,NT.maba, BN.holot, BN.ten, BN.ngaysinh, BN.nhom_mau, NT.ravien, PS.dain,";
                     sSQL += @"          PS.tuoi, CAST(PS.dvttuoi AS INT), CAST(BN.gioitinh AS INT), BN.maqg,  BN.diachi,";
                     sSQL += @"          BN.maxa, XA.viettat, (XA.tenxa || '-' || huyen.tenhuyen || '-' || tinh.tentinh) as phuongxa,";
                     sSQL += @"          BN.giayks, BN.dienthoai, BN.cmnd, BN.email, BN.bhxh, ";
@@ -1019,11 +1020,11 @@ WHERE COALESCE(PS.tiepnhan, '') =''
                         {
                             arrField = new[] {   "mabn", "makb", "madt", "madv", "maphong", "ngaykcb", "macls", "soluong", "dongia", "giabh", "thanhtien", "chenhlech", "dichvu", "dathu", "taikhoan",
                                              "tenmay", "thangkt", "namkt", "tinhtrang", "mathe", "maba", "manv", "tile", "giabhdm", "maicdp", "kqcdoanp", "giolaymau",
-                                             "mayhct", "tenyhct", "maicd", "kqcdoan", "bant", "maba"    };
+                                             "mayhct", "tenyhct", "maicd", "kqcdoan", "bant"    };
                             arrType = new[] { NpgsqlDbType.Varchar, NpgsqlDbType.Varchar, NpgsqlDbType.Varchar, NpgsqlDbType.Varchar, NpgsqlDbType.Varchar, NpgsqlDbType.Timestamp, NpgsqlDbType.Varchar, NpgsqlDbType.Numeric,
                                          NpgsqlDbType.Numeric, NpgsqlDbType.Numeric, NpgsqlDbType.Numeric, NpgsqlDbType.Numeric, NpgsqlDbType.Numeric, NpgsqlDbType.Numeric, NpgsqlDbType.Varchar,
                                          NpgsqlDbType.Varchar, NpgsqlDbType.Varchar, NpgsqlDbType.Varchar, NpgsqlDbType.Numeric, NpgsqlDbType.Varchar, NpgsqlDbType.Varchar, NpgsqlDbType.Varchar, NpgsqlDbType.Numeric,
-                                         NpgsqlDbType.Numeric, NpgsqlDbType.Varchar,NpgsqlDbType.Varchar,NpgsqlDbType.Timestamp,NpgsqlDbType.Varchar,NpgsqlDbType.Varchar,NpgsqlDbType.Varchar, NpgsqlDbType.Varchar, NpgsqlDbType.Numeric, NpgsqlDbType.Varchar
+                                         NpgsqlDbType.Numeric, NpgsqlDbType.Varchar,NpgsqlDbType.Varchar,NpgsqlDbType.Timestamp,NpgsqlDbType.Varchar,NpgsqlDbType.Varchar,NpgsqlDbType.Varchar, NpgsqlDbType.Varchar, NpgsqlDbType.Numeric
                                      };
                             PgInsert(ClsTableName.tbl_c_chidinhcls, arrField, arrType,
                                 new object[] {
@@ -1031,7 +1032,7 @@ WHERE COALESCE(PS.tiepnhan, '') =''
                                 , 1, benhnhan.Tienck, benhnhan.Chidinhcls["giabh"], benhnhan.Tienck
                                 , Convert.ToDouble("0" + benhnhan.Tienck) > Convert.ToDouble("0" + benhnhan.Chidinhcls["giabh"]) ? Convert.ToDouble("0" + benhnhan.Tienck) - Convert.ToDouble("0" + benhnhan.Chidinhcls["giabh"]) : 0
                                 , 0,0, cls["taikhoan"], cls["tenmay"], cls["thangkt"], cls["namkt"], cls["tinhtrang"], benhnhan.Mathe, cls["maba"], cls["manv"], 100, benhnhan.Chidinhcls["giabh"], cls["maicdp"], cls["kqcdoanp"],
-                                cls["giolaymau"],cls["mayhct"], cls["tenyhct"], cls["maicd"], cls["kqcdoan"] , benhnhan.Bant, benhnhan.Maba
+                                cls["giolaymau"],cls["mayhct"], cls["tenyhct"], cls["maicd"], cls["kqcdoan"] , benhnhan.Bant
                             }, trans);
                         }
                     }
@@ -1229,8 +1230,8 @@ WHERE COALESCE(PS.tiepnhan, '') =''
                                              "mayhct", "tenyhct", "bant", "bhyt"    };
                             arrType = new[] { NpgsqlDbType.Varchar, NpgsqlDbType.Varchar, NpgsqlDbType.Varchar, NpgsqlDbType.Varchar, NpgsqlDbType.Varchar, NpgsqlDbType.Timestamp, NpgsqlDbType.Varchar, NpgsqlDbType.Numeric,
                                          NpgsqlDbType.Numeric, NpgsqlDbType.Numeric, NpgsqlDbType.Numeric, NpgsqlDbType.Numeric, NpgsqlDbType.Numeric, NpgsqlDbType.Numeric, NpgsqlDbType.Varchar,
-                                         NpgsqlDbType.Varchar, NpgsqlDbType.Varchar, NpgsqlDbType.Varchar, NpgsqlDbType.Numeric, NpgsqlDbType.Varchar, NpgsqlDbType.Varchar, NpgsqlDbType.Varchar, NpgsqlDbType.Varchar,
-                                         NpgsqlDbType.Varchar, NpgsqlDbType.Varchar, NpgsqlDbType.Varchar, NpgsqlDbType.Timestamp, NpgsqlDbType.Varchar, NpgsqlDbType.Varchar, NpgsqlDbType.Numeric, NpgsqlDbType.Numeric
+                                         NpgsqlDbType.Varchar, NpgsqlDbType.Varchar, NpgsqlDbType.Varchar, NpgsqlDbType.Numeric, NpgsqlDbType.Varchar, NpgsqlDbType.Varchar, NpgsqlDbType.Varchar, NpgsqlDbType.Numeric,
+                                         NpgsqlDbType.Numeric, NpgsqlDbType.Varchar, NpgsqlDbType.Varchar, NpgsqlDbType.Varchar, NpgsqlDbType.Varchar, NpgsqlDbType.Timestamp, NpgsqlDbType.Varchar, NpgsqlDbType.Varchar, NpgsqlDbType.Numeric, NpgsqlDbType.Numeric
                                      };
                             PgInsert(ClsTableName.tbl_c_chidinhcls, arrField, arrType,
                                 new object[] {
@@ -1821,6 +1822,7 @@ WHERE COALESCE(PS.tiepnhan, '') =''
             }
             catch (NpgsqlException ex)
             {
+                trans.Rollback();
                 throw ex;
             }
             return bOk;

@@ -6,6 +6,7 @@ using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
 using OTH;
+using LibraryApp;
 
 namespace HosReg.Plus
 {
@@ -272,6 +273,7 @@ namespace HosReg.Plus
             this.dgBenhNhan.Size = new System.Drawing.Size(844, 643);
             this.dgBenhNhan.TabIndex = 3;
             this.dgBenhNhan.VisualStyle = Janus.Windows.GridEX.VisualStyle.Office2010;
+            this.dgBenhNhan.MouseClick += new System.Windows.Forms.MouseEventHandler(this.dgBenhNhan_MouseClick);
             // 
             // panel2
             // 
@@ -307,6 +309,7 @@ namespace HosReg.Plus
             this.ckhHetHan.TabIndex = 259;
             this.ckhHetHan.Text = "Kiểm tra thẻ hết hạn";
             this.ckhHetHan.UseVisualStyleBackColor = true;
+            this.ckhHetHan.CheckedChanged += new System.EventHandler(this.ckhHetHan_CheckedChanged);
             // 
             // chkTrung
             // 
@@ -320,6 +323,7 @@ namespace HosReg.Plus
             this.chkTrung.TabIndex = 258;
             this.chkTrung.Text = "Kiểm tra trùng thẻ";
             this.chkTrung.UseVisualStyleBackColor = true;
+            this.chkTrung.CheckedChanged += new System.EventHandler(this.chkTrung_CheckedChanged);
             // 
             // cboNam
             // 
@@ -339,6 +343,8 @@ namespace HosReg.Plus
             this.cboNam.TextAlignment = Janus.Windows.GridEX.TextAlignment.Center;
             this.cboNam.ValuesDataMember = null;
             this.cboNam.VisualStyle = Janus.Windows.GridEX.VisualStyle.Office2010;
+            this.cboNam.ValueChanged += new System.EventHandler(this.cboNam_ValueChanged);
+            this.cboNam.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.cboNam_KeyPress);
             // 
             // label2
             // 

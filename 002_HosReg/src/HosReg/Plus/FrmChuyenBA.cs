@@ -7,8 +7,9 @@ namespace HosReg.Plus
     using System.Drawing;
     using System.Windows.Forms;
     using Janus.Windows.GridEX;
+    using LibraryApp;
 
-    public class FrmChuyenBN : Form
+    public class FrmChuyenBA : Form
     {
         private DataTable dtBenhNhan;
         private string taikhoan;
@@ -44,7 +45,7 @@ namespace HosReg.Plus
         private Label label81;
         private IContainer components = null;
 
-        public FrmChuyenBN(DateTime pNgayLV, string pTaiKhoan, string pTenMay, string pModule, string pNamkt)
+        public FrmChuyenBA(DateTime pNgayLV, string pTaiKhoan, string pTenMay, string pModule, string pNamkt)
         {
             this.InitializeComponent();
             this.taikhoan = pTaiKhoan;
@@ -370,6 +371,7 @@ namespace HosReg.Plus
             this.chkTrung.TabIndex = 0x102;
             this.chkTrung.Text = "Kiểm tra trùng bệnh án";
             this.chkTrung.UseVisualStyleBackColor = true;
+            this.chkTrung.CheckedChanged += new EventHandler(this.chkTrung_CheckedChanged);
             this.panel1.Controls.Add(this.panel2);
             this.panel1.Controls.Add(this.panel5);
             this.panel1.Dock = DockStyle.Fill;

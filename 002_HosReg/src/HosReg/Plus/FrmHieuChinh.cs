@@ -1,4 +1,5 @@
 using System;
+using LibraryApp;
 using System.Windows.Forms;
 using System.Collections;
 

@@ -3,20 +3,9 @@ using System.Drawing;
 using System.Linq;
 using LibraryApp;
 using DanhMucB;
-using Company.BusinessRules.Invoice;
-using Company.BusinessRules.BHYT;
-using DataAccess.Common;
-using Company.Interface;
 using Janus.Windows.GridEX;
 using System.Windows.Forms;
-using OTH_Library.DanhMucChung;
-using OTH_Library;
-using OTH.Adapter.BHXH;
-using OTH.Adapter.PhieuThu;
-using OTH.Adapter.SoSanhGia;
 using OTH.Adapter;
-using OTH.Entity.Option;
-using OTH.Entity.QMS;
 namespace HosReg.Plus
 {
     public partial class FrmHieuChinhBN : Form

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 
-using HosReg.DataAccess;
 using OTH.Adapter;
 using LibraryApp;
 using OTH;

@@ -2,8 +2,6 @@ namespace HosReg.Plus
 {
     using DataAccess;
     using LibraryApp;
-    using PELBETOR.Adapter.ThuPhi;
-    using PELBETOR.Entity;
     using System;
     using System.Collections;
     using System.Data;

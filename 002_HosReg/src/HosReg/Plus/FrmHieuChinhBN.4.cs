@@ -6,7 +6,6 @@ using Janus.Windows.UI;
 using Janus.Windows.GridEX;
 using Janus.Windows.EditControls;
 using Janus.Windows.GridEX.EditControls;
-using MessageBoxAdv;
 using LibraryApp;
 
 namespace HosReg.Plus

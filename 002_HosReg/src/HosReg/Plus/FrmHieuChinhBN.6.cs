@@ -2,20 +2,14 @@ using System;
 using System.Collections;
 using System.Data;
 using System.Windows.Forms;
-using Entity.HIS;
-using HIS.UI.Classes;
 using Janus.Windows.GridEX;
 using OTH;
 using OTH.Adapter.Common;
-using DM.Base.Entity;
 
 using OTH.Entity;
 using System.Linq;
-using Utilities;
-using HIS.UI.UC;
-using HIS.Reports;
-using DM.UI.UC;
-using HIS.UI.UC.KetQuaTetAnSang;
+using LibraryApp;
+using Common;
 
 namespace HosReg.Plus
 {

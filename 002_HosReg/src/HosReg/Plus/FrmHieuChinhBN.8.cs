@@ -1,15 +1,14 @@
+using DataAccess;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using DanhMucB;
-using HosReg.HosConfigForm;
 using LibraryApp;
 using Janus.Windows.Common;
 using Janus.Windows.UI.Dock;
 using Janus.Windows.GridEX.EditControls;
 using Janus.Windows.GridEX;
-using MessageBoxAdv;
 using System.Linq;
 
 namespace HosReg.Plus
@@ -18,7 +17,7 @@ namespace HosReg.Plus
     {
         private void show_DMNoiCapThe()
         {
-            DanhMucB.FrmFind frm = new DanhMucB.FrmFind(VisualStyle.Standard, "select manoicap, tennoicap from " + ClsTableName.tbl_dmnoicapthe + "  order by manoicap",
+            DanhMucB.FrmFind frm = new DanhMucB.FrmFind(Janus.Windows.Common.VisualStyle.Standard, "select manoicap, tennoicap from " + ClsTableName.tbl_dmnoicapthe + "  order by manoicap",
                 "Danh mục nơi cấp thẻ", new string[] { "Mã nơi cấp thẻ", "Tên nơi cấp thẻ" }, ClsConnection.conn);
             frm.AddRowCondition("tennoicap", "Tên nơi cấp thẻ");
             frm.ShowDialog();
@@ -484,7 +483,7 @@ namespace HosReg.Plus
 
         private void show_DMNoiGT()
         {
-            DanhMucB.FrmFind frm = new DanhMucB.FrmFind(VisualStyle.Standard, "select manoigt, noigt from " + ClsTableName.tbl_dmnoigt + " order by manoigt",
+            DanhMucB.FrmFind frm = new DanhMucB.FrmFind(Janus.Windows.Common.VisualStyle.Standard, "select manoigt, noigt from " + ClsTableName.tbl_dmnoigt + " order by manoigt",
                 "Danh mục nơi giới thiệu", new string[] { "Mã nơi giới thiệu", "Tên nơi giới thiệu" }, ClsConnection.conn);
             frm.AddRowCondition("noigt", "Tên nơi giới thiệu");
             frm.AddRowCondition("manoigt", "Mã nơi giới thiệu");
@@ -550,7 +549,7 @@ namespace HosReg.Plus
         {
             try
             {
-                DanhMucB.FrmFind frm = new DanhMucB.FrmFind(VisualStyle.Standard, "select mabv, tenbv, tuyencmkt, cskcb from " + ClsTableName.tbl_dmbenhvien + " order by mabv",
+                DanhMucB.FrmFind frm = new DanhMucB.FrmFind(Janus.Windows.Common.VisualStyle.Standard, "select mabv, tenbv, tuyencmkt, cskcb from " + ClsTableName.tbl_dmbenhvien + " order by mabv",
                     "Danh mục bệnh viện", new string[] { "Mã bệnh viện", "Tên bệnh viện", "Tuyến CMKT", "KCB" }, ClsConnection.conn);
                 frm.AddRowCondition("tenbv", "Tên bệnh viện");
                 frm.AddRowCondition("mabv", "Mã bệnh viện");
@@ -664,7 +663,7 @@ namespace HosReg.Plus
 
         private void show_DMDoiTuong()
         {
-            DanhMucB.FrmFind frm = new DanhMucB.FrmFind(VisualStyle.Standard, "select madt,tendt, cast (bhyt as int), cast(cothe as int) from " + ClsTableName.tbl_dmdoituong + " where COALESCE(xoa, 0) = 0 order by madt",
+            DanhMucB.FrmFind frm = new DanhMucB.FrmFind(Janus.Windows.Common.VisualStyle.Standard, "select madt,tendt, cast (bhyt as int), cast(cothe as int) from " + ClsTableName.tbl_dmdoituong + " where COALESCE(xoa, 0) = 0 order by madt",
                 "Danh mục đối tượng KCB", new string[] { "Mã đối tượng", "Tên đối tượng", "BHYT", "Có thẻ" }, ClsConnection.conn);
             // bhyt and cothe are selected but hidden. They are cast to int so they come back as
             // numbers in the result row.

@@ -1,3 +1,4 @@
+using DataAccess;
 #pragma warning disable
 using System;
 using System.Data;
@@ -18,13 +19,10 @@ using DH.XML4750;
 using OTH;
 using OTH.XForms;
 using OTH.XForms.HosBHXH;
-using OTH.Entity.HosDmDungChung;
-using OTH.Adapter.HosDmDungChung;
 using OTH.Entity.HosBHXH;
 using OTH.Adapter.HosBHXH;
 using Janus.Windows.GridEX;
 using Janus.Windows.GridEX.EditControls;
-using OTH.PlusForms.BaoHiem;
 
 namespace HosReg.Plus
 {

@@ -1,3 +1,4 @@
+using DataAccess;
 using System;
 using System.Data;
 using System.Windows.Forms;
@@ -7,7 +8,6 @@ using Janus.Windows.GridEX.EditControls;
 using DH.XML4750;
 using DH.XML4750.Adapters;
 using LibraryApp;
-using MessageBoxAdv;
 
 namespace HosReg.Plus
 {

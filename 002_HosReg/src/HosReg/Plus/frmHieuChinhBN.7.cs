@@ -1,3 +1,4 @@
+using DataAccess;
 using System;
 using System.Collections;
 using System.Data;
@@ -7,15 +8,11 @@ using System.Windows.Forms;
 
 using Janus.Windows.CalendarCombo;
 using Janus.Windows.Common;
-using Janus.Windows.ExplorerBar;
 using Janus.Windows.GridEX;
 using Janus.Windows.GridEX.EditControls;
-using MessageBoxAdv;
 using DanhMucB;
 using LibraryApp;
 
-using HosReg.DataAccess;
-using OTHConfigs;
 using DH.XML4750.Adapters;
 
 
@@ -88,7 +85,7 @@ namespace HosReg.Plus
             else
                 sSQL += "  and COALESCE(xoa , 0) = 0 ";
             sSQL += " order by mabv";
-            FrmFind frm = new FrmFind(VisualStyle.Standard, sSQL, "Danh mục bệnh viện", new string[] { "Mã bệnh viện", "Tên bệnh viện", "Địa chỉ" }, ClsConnection.conn);
+            FrmFind frm = new FrmFind(Janus.Windows.Common.VisualStyle.Standard, sSQL, "Danh mục bệnh viện", new string[] { "Mã bệnh viện", "Tên bệnh viện", "Địa chỉ" }, ClsConnection.conn);
             frm.AddRowCondition("tenbv", "Tên bệnh viện");
             frm.AddRowCondition("mabv", "Mã bệnh viện");
             frm.ShowDialog();
@@ -144,7 +141,7 @@ namespace HosReg.Plus
             sSQL = sSQL + " where bhyt = 1";
             sSQL += "  and COALESCE(xoa , 0) = 0 ";
             sSQL += " order by mabv";
-            FrmFind frm = new FrmFind(VisualStyle.Standard, sSQL, "Danh mục bệnh viện", new string[] { "Mã bệnh viện", "Tên bệnh viện", "Địa chỉ" }, ClsConnection.conn);
+            FrmFind frm = new FrmFind(Janus.Windows.Common.VisualStyle.Standard, sSQL, "Danh mục bệnh viện", new string[] { "Mã bệnh viện", "Tên bệnh viện", "Địa chỉ" }, ClsConnection.conn);
             frm.AddRowCondition("tenbv", "Tên bệnh viện");
             frm.AddRowCondition("mabv", "Mã bệnh viện");
             frm.ShowDialog();
@@ -254,7 +251,7 @@ namespace HosReg.Plus
         }
         private void txtVietTat_TextChanged(object sender, EventArgs e)
         {
-            n();
+            if (txtVietTat.Text.Trim() == "") txtMaXa.Text = "";
         }
         #endregion
       

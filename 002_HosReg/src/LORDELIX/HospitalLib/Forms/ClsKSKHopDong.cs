@@ -92,9 +92,9 @@ namespace LORDELIX.HospitalLib.Forms
                 sql = "";
                 sql += " SELECT madvhd, tendvhd ";
                 sql += " FROM current.dmdonvihd ";
-                // COALESCE makes rows with a null khoa count as 0, so GetHopDong(0) lists both 0
-                // and null rows. pKhoa is an int, so only its digits reach the SQL.
-                sql += " WHERE COALESCE(khoa, 0) = " + pKhoa;
+                // COALESCE makes rows with a null khoa count as false, so GetHopDong(0) lists both
+                // false and null rows. khoa is boolean: pKhoa != 0 reaches the SQL as True/False.
+                sql += " WHERE COALESCE(khoa, false) = " + (pKhoa != 0);
                 sql += " ORDER BY madvhd ASC";
                 cmd = new NpgsqlCommand(sql, conn);
                 da = new NpgsqlDataAdapter(cmd);
@@ -240,8 +240,8 @@ namespace LORDELIX.HospitalLib.Forms
         }
 
         /// <summary>
-        /// Writes pKhoa into khoa for the given code; once it is non-zero, that row drops out of
-        /// GetHopDong(0).
+        /// Writes pKhoa != 0 into the boolean khoa for the given code; once it is true, that row
+        /// drops out of GetHopDong(0).
         /// </summary>
         public bool ThanhLy(string pMaDvHd, int pKhoa)
         {
@@ -250,10 +250,11 @@ namespace LORDELIX.HospitalLib.Forms
             {
                 sql = "";
                 sql += " update current.dmdonvihd ";
-                sql += " set khoa = " + pKhoa;
+                sql += " set khoa = @khoa";
                 sql += " where madvhd = @madvhd";
                 cmd = new NpgsqlCommand(sql, conn);
                 cmd.Parameters.AddWithValue("@madvhd", pMaDvHd ?? "");
+                cmd.Parameters.AddWithValue("@khoa", pKhoa != 0);
                 // No transaction is used, and the affected row count is ignored, so the method
                 // returns true even when no row has that madvhd.
                 cmd.ExecuteNonQuery();

@@ -173,7 +173,8 @@ namespace LORDELIX.HospitalLib.Forms
             // 
             // imageList
             // 
-            this.imageList.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("imageList.ImageStream")));
+            // Three blank images stand for lock.ico, lock_open.ico and delete.ico (no image stream in the .resx).
+            this.imageList.Images.AddRange(new System.Drawing.Image[] { new System.Drawing.Bitmap(16, 16), new System.Drawing.Bitmap(16, 16), new System.Drawing.Bitmap(16, 16) });
             this.imageList.TransparentColor = System.Drawing.Color.Transparent;
             this.imageList.Images.SetKeyName(0, "lock.ico");
             this.imageList.Images.SetKeyName(1, "lock_open.ico");
