@@ -159,6 +159,9 @@ namespace DataAccess
             NpgsqlParameter p = cmd.Parameters.AddWithValue("p" + i, value ?? DBNull.Value);
             if (types != null && i < types.Length)
                 p.NpgsqlDbType = types[i];
+            // The code hands ints and decimals under Double types (dathu 0, a numeric column's value); the old driver took them, Npgsql 4 needs a double.
+            if (p.NpgsqlDbType == NpgsqlDbType.Double && (value is int || value is decimal))
+                p.Value = Convert.ToDouble(value);
         }
 
         public int PgInsert(string table, string[] fields, object[] values, NpgsqlTransaction trans)

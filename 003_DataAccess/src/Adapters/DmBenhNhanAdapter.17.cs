@@ -317,9 +317,7 @@ namespace DataAccess.Adapters
                                 sql += "   AND ps.madt::text = ANY(:madt)                                      ";
                             }
                             // Sorts by the reason text first so rows of one reason stay together.
-                            // This ORDER BY references dv, so it relies on the reason-table join
-                            // being present.
-                            sql += " ORDER BY dv.diengiai, ngaycv                                              ";
+                            sql += " ORDER BY tendv, ngaycv                                                     ";
 
                             cmd = new NpgsqlCommand(sql, bsConn);
                             cmd.Parameters.Add(new NpgsqlParameter("tuthang", NpgsqlTypes.NpgsqlDbType.Numeric)).Value = tuthang;
@@ -417,9 +415,7 @@ namespace DataAccess.Adapters
                                 sql += "   AND ps.madt::text = ANY(:madt)                                       ";
                             }
                             // Sorts by the reason text first so rows of one reason stay together.
-                            // This ORDER BY references dv, so it relies on the reason-table join
-                            // being present.
-                            sql += " ORDER BY dv.diengiai, ngaycv                                                 ";
+                            sql += " ORDER BY tendv, ngaycv                                                        ";
 
                             cmd = new NpgsqlCommand(sql, bsConn);
                             cmd.Parameters.Add(new NpgsqlParameter("tuthang", NpgsqlTypes.NpgsqlDbType.Numeric)).Value = tuthang;

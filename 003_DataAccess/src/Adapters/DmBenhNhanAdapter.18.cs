@@ -86,9 +86,9 @@ namespace DataAccess.Adapters
                         // table is the same object that dt refers to until the next call.
                         cmd = new NpgsqlCommand(strSql, bsConn);
                         // Bound only when the ravien clause was appended above. ravien is passed
-                        // as the raw string pTinhTrang.
+                        // as the number in pTinhTrang.
                         if (pTinhTrang != "2")
-                            cmd.Parameters.AddWithValue("ravien", pTinhTrang);
+                            cmd.Parameters.AddWithValue("ravien", decimal.Parse(pTinhTrang));
                         cmd.Parameters.Add(new NpgsqlParameter("tuthang", NpgsqlTypes.NpgsqlDbType.Numeric)).Value = tuthang;
                         cmd.Parameters.Add(new NpgsqlParameter("denthang", NpgsqlTypes.NpgsqlDbType.Numeric)).Value = denthang;
                         cmd.Parameters.Add(new NpgsqlParameter("namkt", NpgsqlTypes.NpgsqlDbType.Varchar)).Value = pThangKT;
@@ -114,7 +114,7 @@ namespace DataAccess.Adapters
 
                             cmd = new NpgsqlCommand(strSql, bsConn);
                             if (pTinhTrang != "2")
-                                cmd.Parameters.AddWithValue("ravien", pTinhTrang);
+                                cmd.Parameters.AddWithValue("ravien", decimal.Parse(pTinhTrang));
                             cmd.Parameters.Add(new NpgsqlParameter("tungay", NpgsqlTypes.NpgsqlDbType.Timestamp)).Value = pTuNgay;
                             cmd.Parameters.Add(new NpgsqlParameter("denngay", NpgsqlTypes.NpgsqlDbType.Timestamp)).Value = pDenNgay;
                             cmd.Parameters.Add(new NpgsqlParameter("thangkt", NpgsqlTypes.NpgsqlDbType.Varchar)).Value = pThangKT;
@@ -135,7 +135,7 @@ namespace DataAccess.Adapters
 
                             cmd = new NpgsqlCommand(strSql, bsConn);
                             if (pTinhTrang != "2")
-                                cmd.Parameters.AddWithValue("ravien", pTinhTrang);
+                                cmd.Parameters.AddWithValue("ravien", decimal.Parse(pTinhTrang));
                             cmd.Parameters.Add(new NpgsqlParameter("tungay", NpgsqlTypes.NpgsqlDbType.Date)).Value = pTuNgay;
                             cmd.Parameters.Add(new NpgsqlParameter("denngay", NpgsqlTypes.NpgsqlDbType.Date)).Value = pDenNgay;
                             cmd.Parameters.Add(new NpgsqlParameter("thangkt", NpgsqlTypes.NpgsqlDbType.Varchar)).Value = pThangKT;
@@ -206,7 +206,7 @@ namespace DataAccess.Adapters
 
                         cmd = new NpgsqlCommand(strSql, bsConn);
                         if (pTinhTrang != "2")
-                            cmd.Parameters.AddWithValue("ravien", pTinhTrang);
+                            cmd.Parameters.AddWithValue("ravien", decimal.Parse(pTinhTrang));
                         cmd.Parameters.Add(new NpgsqlParameter("tuthang", NpgsqlTypes.NpgsqlDbType.Numeric)).Value = tuthang;
                         cmd.Parameters.Add(new NpgsqlParameter("denthang", NpgsqlTypes.NpgsqlDbType.Numeric)).Value = denthang;
                         cmd.Parameters.Add(new NpgsqlParameter("namkt", NpgsqlTypes.NpgsqlDbType.Varchar)).Value = pThangKT;
@@ -233,7 +233,7 @@ namespace DataAccess.Adapters
 
                             cmd = new NpgsqlCommand(strSql, bsConn);
                             if (pTinhTrang != "2")
-                                cmd.Parameters.AddWithValue("ravien", pTinhTrang);
+                                cmd.Parameters.AddWithValue("ravien", decimal.Parse(pTinhTrang));
                             cmd.Parameters.Add(new NpgsqlParameter("tungay", NpgsqlTypes.NpgsqlDbType.Timestamp)).Value = pTuNgay;
                             cmd.Parameters.Add(new NpgsqlParameter("denngay", NpgsqlTypes.NpgsqlDbType.Timestamp)).Value = pDenNgay;
                             cmd.Parameters.Add(new NpgsqlParameter("thangkt", NpgsqlTypes.NpgsqlDbType.Varchar)).Value = pThangKT;
@@ -256,7 +256,7 @@ namespace DataAccess.Adapters
 
                             cmd = new NpgsqlCommand(strSql, bsConn);
                             if (pTinhTrang != "2")
-                                cmd.Parameters.AddWithValue("ravien", pTinhTrang);
+                                cmd.Parameters.AddWithValue("ravien", decimal.Parse(pTinhTrang));
                             cmd.Parameters.Add(new NpgsqlParameter("tungay", NpgsqlTypes.NpgsqlDbType.Date)).Value = pTuNgay;
                             cmd.Parameters.Add(new NpgsqlParameter("denngay", NpgsqlTypes.NpgsqlDbType.Date)).Value = pDenNgay;
                             cmd.Parameters.Add(new NpgsqlParameter("thangkt", NpgsqlTypes.NpgsqlDbType.Varchar)).Value = pThangKT;

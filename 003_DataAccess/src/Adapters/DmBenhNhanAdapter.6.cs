@@ -386,7 +386,7 @@ namespace DataAccess.Adapters
                     NpgsqlTypes.NpgsqlDbType[] arrTypeThe = new NpgsqlTypes.NpgsqlDbType[] { NpgsqlTypes.NpgsqlDbType.Varchar,NpgsqlTypes.NpgsqlDbType.Varchar
                         ,NpgsqlTypes.NpgsqlDbType.Date,NpgsqlTypes.NpgsqlDbType.Date,NpgsqlTypes.NpgsqlDbType.Varchar
                         ,NpgsqlTypes.NpgsqlDbType.Varchar,NpgsqlTypes.NpgsqlDbType.Varchar
-                        ,NpgsqlTypes.NpgsqlDbType.Varchar,NpgsqlTypes.NpgsqlDbType.Varchar
+                        ,NpgsqlTypes.NpgsqlDbType.Varchar,NpgsqlTypes.NpgsqlDbType.Integer
                         ,NpgsqlTypes.NpgsqlDbType.Numeric};
 
                     // The card row is keyed by mabn, so each patient has at most one card row. It

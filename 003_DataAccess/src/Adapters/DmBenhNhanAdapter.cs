@@ -104,8 +104,8 @@ namespace DataAccess.Adapters
 				cmdText += " AND ten=:ten ";
 				// date_part returns a double, so the string pNamSinh has to convert to a number on
 				// the server side.
-				cmdText += " AND date_part('year',ngaysinh)=:namsinh ";
-				cmdText += " AND gioitinh=:gioitinh ";
+				cmdText += " AND date_part('year',ngaysinh)=cast(:namsinh as double precision) ";
+				cmdText += " AND gioitinh=cast(:gioitinh as numeric) ";
 				cmdText += " AND madtuong = '06'";
 				cmd = new NpgsqlCommand(cmdText, base.bsConn);
 				cmd.Parameters.AddWithValue("holot", pHoLot);

@@ -41,7 +41,7 @@ namespace DataAccess.Adapters
 			sql += "  WHERE COALESCE(bl.ngungsd, 0) = 0";
 			// Every selected column that is not computed is grouped, so the GROUP BY removes
 			// duplicate book rows rather than adding anything up.
-			sql += "  GROUP BY bl.kyhieu, bl.quyen, bl.tuso, bl.denso ";
+			sql += "  GROUP BY bl.kyhieu, bl.quyen, bl.tuso, bl.denso, bl.sohientai ";
 			sql += "  ORDER BY kyhieu, quyen ";
             cmd = new NpgsqlCommand(sql, conn);
             da = new NpgsqlDataAdapter();

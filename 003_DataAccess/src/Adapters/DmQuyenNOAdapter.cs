@@ -51,7 +51,7 @@ namespace DataAccess.Adapters
             sql += "  WHERE COALESCE(bl.ngungsd, 0) = 0";
             // Rows are grouped by the book's key columns. The ORDER BY works on the output columns
             // kyhieu and quyen.
-            sql += "  GROUP BY bl.kyhieu, bl.quyen, bl.tuso, bl.denso ";
+            sql += "  GROUP BY bl.kyhieu, bl.quyen, bl.tuso, bl.denso, bl.sohientai ";
             sql += "  ORDER BY kyhieu, quyen ";
 
             cmd = new NpgsqlCommand(sql, conn);

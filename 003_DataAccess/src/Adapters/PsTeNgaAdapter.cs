@@ -73,20 +73,18 @@ namespace DataAccess.Adapters
                 {
                     sql += " SELECT ";
                     sql += "   BN.holot, BN.ten, BN.ngaysinh, BN.diachi, PS.tuoi, PS.dvttuoi,  ";
-                    sql += "   D1.tendv as khoavv,  PS.ngayvv,";
-                    sql += "   D2.tendv as khoarv,  PS.ngayrv,";
+                    sql += "   D1.tendv as khoavv,  NT.ngayvv,";
+                    sql += "   D2.tendv as khoarv,  NT.ngayrv,";
                     sql += "   KB.xutritenga, KB.tuvankhac,  ";
                     sql += "   TN.loai, TN.nguycocao, TN.nguycotrungbinh, TN.diem, TN.capcuunang, TN.chidinhchamsoc, TN.tsdiung, TN.nhiem, TN.khongnguoinha, TN.khuyentat, TN.uutienhotro, TN.ycdichvu, TN.thuocdiung";
                     sql += " FROM " + ClsTableName.tbl_c_pstenga + " AS TN ";
                     sql += " LEFT JOIN " + ClsTableName.tbl_c_psdangky + " AS PS ON TN.mabn = PS.mabn AND TN.makb = PS.makb";
-                    // The alias BN is used twice in this branch, once here and again on the
-                    // patient table below.
-                    sql += " LEFT JOIN " + ClsTableName.tbl_c_bnnoitru + " AS BN ON TN.mabn = BN.mabn AND TN.makb = BN.makb AND TN.maba = BN.maba";
+                    sql += " LEFT JOIN " + ClsTableName.tbl_c_bnnoitru + " AS NT ON TN.mabn = NT.mabn AND TN.makb = NT.makb AND TN.maba = NT.maba";
                     sql += " LEFT JOIN " + ClsTableName.tbl_c_khambenh + " AS KB ON TN.mabn = KB.mabn AND TN.makb = KB.makb AND TN.maba = KB.maba";
                     //khoa, phong vao vien
-                    sql += " LEFT JOIN " + ClsTableName.tbl_dmdonvi + " AS D1 ON PS.madvvv = D1.madv";
+                    sql += " LEFT JOIN " + ClsTableName.tbl_dmdonvi + " AS D1 ON NT.madvvv = D1.madv";
                     //khoa, phong in phieu
-                    sql += " LEFT JOIN " + ClsTableName.tbl_dmdonvi + " AS D2 ON PS.madv = D2.madv";
+                    sql += " LEFT JOIN " + ClsTableName.tbl_dmdonvi + " AS D2 ON NT.madv = D2.madv";
                     sql += " LEFT JOIN " + ClsTableName.tbl_dmbenhnhan + " AS BN ON TN.mabn = BN.mabn";
                     sql += " WHERE PS.mabn ='" + vMaBN + "'";
                     sql += "  and  PS.makb ='" + vMaKb + "'";
