@@ -20,11 +20,12 @@ CREATE FUNCTION current.isnull(anyelement, anyelement) RETURNS anyelement
 
 -- current.sumtext(text): concatenates the group's texts; the callers append their own separator.
 CREATE AGGREGATE current.sumtext(text) (SFUNC = textcat, STYPE = text, INITCOND = '');
+
 CREATE TABLE current.benhnhanno (
     dathu numeric,
     mabn varchar,
     ngaydk timestamp,
-    tongno varchar,
+    tongno numeric,
     xoa numeric
 );
 
@@ -104,7 +105,7 @@ CREATE TABLE current.bnnoitru (
 CREATE TABLE current.bocls (
     mabo varchar,
     macls varchar,
-    thutu varchar
+    thutu numeric
 );
 
 CREATE TABLE current.capthe (
@@ -161,7 +162,7 @@ CREATE TABLE current.chidinhcls (
     idpacs varchar,
     kqcdoan varchar,
     kqcdoanp varchar,
-    ktcao varchar,
+    ktcao numeric,
     ldanh numeric,
     maba varchar,
     mabn varchar,
@@ -182,7 +183,7 @@ CREATE TABLE current.chidinhcls (
     ngayxoa timestamp,
     noitru numeric,
     ptmiengiam numeric,
-    pttraituyen varchar,
+    pttraituyen numeric,
     soctvp varchar,
     soluong numeric,
     sophong varchar,
@@ -196,7 +197,7 @@ CREATE TABLE current.chidinhcls (
     thanhtien numeric,
     thanhtienmg numeric,
     thanhtienusd numeric,
-    thatthuchenhlech varchar,
+    thatthuchenhlech numeric,
     tile numeric,
     tinhtrang numeric,
     tygia numeric,
@@ -374,7 +375,7 @@ CREATE TABLE current.dmchucai (
     ngaygiahan timestamp,
     ptngansach numeric,
     ptthu numeric,
-    sotltt_ktc varchar,
+    sotltt_ktc numeric,
     uutien numeric,
     vanchuyen numeric,
     tencc varchar,
@@ -388,7 +389,7 @@ CREATE TABLE current.dmchucvu (
 
 CREATE TABLE current.dmcls (
     bhyt numeric,
-    chiphint varchar,
+    chiphint numeric,
     dichvu numeric,
     diengiaicls varchar,
     dvt varchar,
@@ -405,7 +406,7 @@ CREATE TABLE current.dmcls (
     gioitinh numeric,
     dinhsuat numeric,
     kho varchar,
-    ktcao varchar,
+    ktcao numeric,
     laybo numeric,
     ldanh numeric,
     macha varchar,
@@ -415,11 +416,11 @@ CREATE TABLE current.dmcls (
     mienphi numeric,
     nguonkhac numeric,
     ptmiengiam numeric,
-    pttraituyen varchar,
+    pttraituyen numeric,
     slmau varchar,
-    songay varchar,
-    stt varchar,
-    sttxn varchar,
+    songay numeric,
+    stt numeric,
+    sttxn numeric,
     sudung numeric,
     tencls varchar,
     thuchien numeric,
@@ -505,7 +506,7 @@ CREATE TABLE current.dmloaicls (
     kho varchar,
     maloai varchar,
     phieuyc varchar,
-    stt varchar,
+    stt numeric,
     tenloai varchar
 );
 
@@ -973,13 +974,13 @@ CREATE TABLE current.psdangky (
     namkt varchar,
     namsinh numeric,
     ngay5nam timestamp,
-    ngaybd timestamp,
-    ngaybd_gh timestamp,
+    ngaybd date,
+    ngaybd_gh date,
     ngaychungnhan_lao timestamp,
     ngaydk timestamp,
     ngayinphieu timestamp,
-    ngaykt timestamp,
-    ngaykt_gh timestamp,
+    ngaykt date,
+    ngaykt_gh date,
     ngaymienct timestamp,
     ngaytaikham timestamp,
     ngoaikhoa_ksk varchar,

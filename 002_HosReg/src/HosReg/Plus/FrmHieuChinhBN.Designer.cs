@@ -63,6 +63,7 @@ namespace HosReg.Plus
                     + "maphong|Phòng|45|true\ntaikhoan|Tài khoản|60|false\nholot|Họ lót|110|true\nten|Tên|55|true\nngaybd|Từ ngày|70|false\n"
                     + "ngaykt|Đến ngày|70|false\ndain|Đã in|30|false\nravien|Ra viện|30|false\nngaymienct|Ngày miễn CT|70|false"
             };
+            // The tick box of each visit (column chon), for "Chọn hết" and "Cập nhật lương TT".
             this.dgBenhNhan.Columns.Insert(0, new DataGridViewCheckBoxColumn { Name = "chon", DataPropertyName = "chon", HeaderText = "", Width = 24 });
             this.groupBox1.Controls.Add(this.dgBenhNhan);
             this.panel2.Controls.Add(this.groupBox1);
