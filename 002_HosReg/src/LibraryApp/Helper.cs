@@ -19,7 +19,7 @@ namespace LibraryApp
         {
             if (pSo == "" || ((pSo.Length == 9 || pSo.Length == 12) && pSo.All(char.IsDigit))
                 || (pSo.Length == 8 && char.IsLetter(pSo[0]) && pSo.Substring(1).All(char.IsDigit))) return true;
-            MessageBox.Show(pForm, pTen + " không hợp lệ!", "Cảnh báo", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            MsgBoxAdv.Warning(pTen + " không hợp lệ!");
             return false;
         }
     }

@@ -5,19 +5,22 @@ namespace LibraryApp
 {
     public static class MsgBoxAdv
     {
+        // Shows the box and gives the button pressed; a test puts its own answer here.
+        public static System.Func<string, string, MessageBoxButtons, MessageBoxIcon, MessageBoxDefaultButton, DialogResult> Show = MessageBox.Show;
+
         public static void Information(string pText)
         {
-            MessageBox.Show(pText, "Thông báo", MessageBoxButtons.OK, MessageBoxIcon.Information);
+            Show(pText, "Thông báo", MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
         }
 
         public static void Warning(string pText)
         {
-            MessageBox.Show(pText, "Cảnh báo", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            Show(pText, "Cảnh báo", MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
         }
 
         public static void Error(string pText)
         {
-            MessageBox.Show(pText, "Lỗi", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            Show(pText, "Lỗi", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
         }
 
         public static bool Confirm(string pText)
@@ -28,7 +31,7 @@ namespace LibraryApp
         // pYes: "Yes" is the default button; otherwise "No" is.
         public static bool Confirm(string pText, bool pYes)
         {
-            return MessageBox.Show(pText, "Xác nhận", MessageBoxButtons.YesNo, MessageBoxIcon.Question,
+            return Show(pText, "Xác nhận", MessageBoxButtons.YesNo, MessageBoxIcon.Question,
                 pYes ? MessageBoxDefaultButton.Button1 : MessageBoxDefaultButton.Button2) == DialogResult.Yes;
         }
     }
