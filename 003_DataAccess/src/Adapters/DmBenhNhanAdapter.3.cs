@@ -193,7 +193,7 @@ namespace DataAccess.Adapters
                         Sql += "          PS.benhnhan_lao, PS.mabv_dieutri_lao, PS.ngaychungnhan_lao, PS.nguycotenga, PS.sangloctenga, PS.quetcccd,";
                         Sql += "          PS.trangthaichuyentuyen, PS.giayxacnhancutru,";
                         Sql += "          PS.giayluu ISNULL as giayluu, PS.giayluuchuyentuyen ISNULL as giayluuchuyentuyen,";
-                        Sql += "          TN.loai, TN.nguycocao, TN.nguycotrungbinh, TN.diem, TN.capcuunang, TN.chidinhchamsoc, TN.tsdiung, TN.nhiem, TN.khongnguoinha, TN.khuyentat, TN.uutienhotro, TN.ycdichvu, TN.thuocdiung";
+                        Sql += "          TN.loai, TN.nguycocao, TN.nguycotrungbinh, TN.diem, TN.capcuunang, TN.chidinhchamsoc, TN.tsdiung, TN.nhiem, TN.khongnguoinha, TN.khuyentat, TN.uutienhotro, TN.ycdichvu, TN.thuocdiung, KB.hb, KB.fio2";
 
                         Sql += " FROM " + ClsTableName.tbl_c_psdangky + " AS PS ";
                         Sql += "     LEFT JOIN " + ClsTableName.tbl_dmbenhnhan + " AS BN ON PS.mabn = BN.mabn ";

@@ -55,6 +55,8 @@ namespace HosReg.Tests.BusinessLogic
             Db.Exec("update current.dmphong set thannhantao = 1 where maphong = 'VSP1'");
             Assert.Equal(0, ps.KTBenhNhan("GD4797900000001", ngay, true)); // dialysis rooms left out
             Assert.Equal(1, ps.SoLanKhamTrongThang("VS1", "1", ngay.Month.ToString("00"), ngay.Year.ToString()));
+            // The day's list with the follow-up bookings (a UNION of two halves) holds the visit.
+            Assert.Contains(reg.GetBenhNhanDK(ngay, ngay.Month.ToString("00"), ngay.Year.ToString(), 1, false, "").Select("mabn = 'VS1'"), r => r["makb"].ToString() == makb);
 
             // Re-registration moves the visit to another room: the new room's next number.
             reg.benhnhan.Psdangky["maphong"] = "VSP2";
