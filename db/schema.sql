@@ -349,7 +349,8 @@ CREATE TABLE current.dmbenhvien (
     tenbv varchar,
     tuyencmkt numeric,
     xoa numeric,
-    bhyt numeric
+    bhyt numeric,
+    diachi varchar
 );
 
 CREATE TABLE current.dmbo (

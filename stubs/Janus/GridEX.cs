@@ -384,7 +384,10 @@ namespace Janus.Windows.GridEX
 
         public GridEXRow GetRow()
         {
-            return CurrentRow == null ? null : new GridEXRow(CurrentRow);
+            // Like the Janus grid, a grid with rows always has a current row: the first one
+            // until another is chosen (the DataGridView sets CurrentRow only later on a rebind).
+            DataGridViewRow r = CurrentRow ?? (Rows.Count > 0 ? Rows[0] : null);
+            return r == null ? null : new GridEXRow(r);
         }
 
         public GridEXRow GetRow(int index)

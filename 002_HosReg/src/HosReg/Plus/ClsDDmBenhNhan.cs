@@ -827,11 +827,11 @@ WHERE COALESCE(PS.tiepnhan, '') =''
                 //--------------------
                 //Update thong tin benh nhan
                 //--------------------
-                arrField = new string[] { "mabn", "holot", "ten", "hinh", "ngaysinh", "gioitinh", "diachi", "dienthoai", "cmnd", "giayks", "noict", "macv"
+                arrField = new string[] { "mabn", "holot", "ten", "ngaysinh", "gioitinh", "diachi", "dienthoai", "cmnd", "giayks", "noict", "macv"
                     , "maqg", "manghe", "madt", "matg", "maxa", "diachinoict", "email", "bhxh", "nhom_mau", "noicap", "ngaycap"
                 };
                 PgUpdate(ClsTableName.tbl_dmbenhnhan, new[] { "mabn" }, arrField
-                    , new object[] { benhnhan.Mabn, benhnhan.Holot, benhnhan.Ten, benhnhan.Hinh, benhnhan.Ngaysinh, benhnhan.Gioitinh, benhnhan.Diachi, benhnhan.Dienthoai, benhnhan.Cmnd
+                    , new object[] { benhnhan.Mabn, benhnhan.Holot, benhnhan.Ten, benhnhan.Ngaysinh, benhnhan.Gioitinh, benhnhan.Diachi, benhnhan.Dienthoai, benhnhan.Cmnd
                         , benhnhan.Giayks, benhnhan.Noict, benhnhan.Macv, benhnhan.Maqg, benhnhan.Manghe, benhnhan.Madt, benhnhan.Matg, benhnhan.Maxa, benhnhan.Diachinoict, benhnhan.Email, benhnhan.Bhxh, benhnhan.NhomMau, benhnhan.Noicap, benhnhan.Ngaycap }, this.trans);
                 if (benhnhan.Mathe != "")
                 {
@@ -853,20 +853,23 @@ WHERE COALESCE(PS.tiepnhan, '') =''
                         "tuoi", "dvttuoi", "loaiqh", "hotenqh", "diachiqh", "mathe", "ngaybd", "ngaykt", "mabvdk", "mabvkb", "macc", "manoicap", "tuyen", "manoigt", "noigt"
                         , "hangbv", "ptthu", "vanchuyen", "tienthu_ktc", "bacluong", "namsinh", "dtss", "mienchitra", "mahongheo", "ptngansach"
                         , "tienck", "cdoantd", "huyetap", "mach", "nhiptho", "chieucao", "vongdau", "vongnguc", "cannang", "nhietdo", "ngaymienct"
-                        , "cmndqh", "dienthoaiqh", "ngay5nam", "sdnguonkhac", "thetam", "tuyenxml", "socttd", "trangthaichuyentuyen", "tungaytd", "denngaytd", "giayluuchuyentuyen", "giayxacnhancutru"
+                        , "cmndqh", "dienthoaiqh", "ngay5nam", "sdnguonkhac", "thetam", "tuyenxml", "socttd", "trangthaichuyentuyen", "tungaytd", "denngaytd", "giayxacnhancutru"
                     };
                     PgUpdate(ClsTableName.tbl_c_psdangky, new[] { "mabn", "makb" }, arrField,
                         new object[] { benhnhan.Mabn, benhnhan.Makb, benhnhan.Tuoi, benhnhan.Dvttuoi, benhnhan.Loaiqh, benhnhan.Hotenqh, benhnhan.Diachiqh, benhnhan.Mathe, benhnhan.Ngaybd, benhnhan.Ngaykt, benhnhan.Mabvdk, benhnhan.Mabvkb, sxttd, benhnhan.Manoicap
                         ,benhnhan.Tuyen, benhnhan.Manoigt, benhnhan.Noigt, benhnhan.Hangbv, benhnhan.Ptthu, benhnhan.Vanchuyen, benhnhan.Tienthu_ktc
                         , benhnhan.Bacluong, benhnhan.Namsinh, benhnhan.Dtss, benhnhan.Mienchitra, benhnhan.Mahongheo, benhnhan.Ptngansach
                         , benhnhan.Tienck, benhnhan.Cdoantd, benhnhan.Huyetap, benhnhan.Mach, benhnhan.Nhiptho, benhnhan.Chieucao, benhnhan.Vongdau, benhnhan.Vongnguc, benhnhan.Cannang, benhnhan.Nhietdo, benhnhan.Ngaymienct
-                        ,benhnhan.Cmndqh, benhnhan.Dienthoaiqh, benhnhan.Ngay5nam, benhnhan.Sdnguonkhac, benhnhan.Thetam, benhnhan.Tuyenxml, benhnhan.Socttd, benhnhan.Trangthaichuyentuyen, benhnhan.Tungaytd, benhnhan.Denngaytd, benhnhan.Giayluuchuyentuyen, benhnhan.Giayxacnhancutru
+                        ,benhnhan.Cmndqh, benhnhan.Dienthoaiqh, benhnhan.Ngay5nam, benhnhan.Sdnguonkhac, benhnhan.Thetam, benhnhan.Tuyenxml, benhnhan.Socttd, benhnhan.Trangthaichuyentuyen, benhnhan.Tungaytd, benhnhan.Denngaytd, benhnhan.Giayxacnhancutru
                         }, this.trans);
                     if (benhnhan.Giayluu != null)
                     {
                         PgUpdate(ClsTableName.tbl_c_psdangky, new[] { "mabn", "makb" }, new[] { "mabn", "makb", "giayluu" },
                         new object[] { benhnhan.Mabn, benhnhan.Makb, benhnhan.Giayluu }, this.trans);
                     }
+                    if (benhnhan.Giayluuchuyentuyen != null)
+                        PgUpdate(ClsTableName.tbl_c_psdangky, new[] { "mabn", "makb" }, new[] { "mabn", "makb", "giayluuchuyentuyen" },
+                        new object[] { benhnhan.Mabn, benhnhan.Makb, benhnhan.Giayluuchuyentuyen }, this.trans);
 
                     //---------------------
                     //Update thong tin khambenh
@@ -947,7 +950,7 @@ WHERE COALESCE(PS.tiepnhan, '') =''
                             "mabn", "makb", "tuoi", "dvttuoi", "loaiqh", "hotenqh", "diachiqh", "mathe", "ngaybd", "ngaykt", "mabvdk", "mabvkb", "macc", "manoicap", "tuyen", "manoigt", "noigt"
                         , "hangbv", "ptthu", "tinhtrang", "vanchuyen", "tienthu_ktc", "bacluong", "namsinh", "dtss", "mienchitra", "mahongheo", "ptngansach"
                         , "tienck", "cdoantd", "huyetap", "mach", "nhiptho", "chieucao", "vongdau", "vongnguc", "cannang", "nhietdo", "ngaymienct", "ngay5nam"
-                        , "sdnguonkhac", "thetam", "tuyenxml", "benhnhan_lao", "mabv_dieutri_lao", "ngaychungnhan_lao", "socttd", "trangthaichuyentuyen", "tungaytd", "denngaytd", "giayluuchuyentuyen", "giayxacnhancutru", "dienthoaiqh", "cmndqh"
+                        , "sdnguonkhac", "thetam", "tuyenxml", "benhnhan_lao", "mabv_dieutri_lao", "ngaychungnhan_lao", "socttd", "trangthaichuyentuyen", "tungaytd", "denngaytd", "giayxacnhancutru", "dienthoaiqh", "cmndqh"
                         },
                             new object[]
                             {
@@ -957,13 +960,16 @@ WHERE COALESCE(PS.tiepnhan, '') =''
                                 benhnhan.Tienthu_ktc, benhnhan.Bacluong, benhnhan.Namsinh, benhnhan.Dtss, benhnhan.Mienchitra, benhnhan.Mahongheo, benhnhan.Ptngansach, benhnhan.Tienck,
                                 benhnhan.Cdoantd, benhnhan.Huyetap, benhnhan.Mach, benhnhan.Nhiptho, benhnhan.Chieucao, benhnhan.Vongdau, benhnhan.Vongnguc, benhnhan.Cannang, benhnhan.Nhietdo, benhnhan.Ngaymienct, benhnhan.Ngay5nam,
                                 benhnhan.Sdnguonkhac, benhnhan.Thetam, benhnhan.Tuyenxml, benhnhan.Benhnhan_lao, benhnhan.Mabv_dieutri_lao, benhnhan.Ngaychungnhan_lao, 
-                                benhnhan.Socttd, benhnhan.Trangthaichuyentuyen, benhnhan.Tungaytd, benhnhan.Denngaytd, benhnhan.Giayluuchuyentuyen, benhnhan.Giayxacnhancutru, benhnhan.Dienthoaiqh, benhnhan.Cmndqh
+                                benhnhan.Socttd, benhnhan.Trangthaichuyentuyen, benhnhan.Tungaytd, benhnhan.Denngaytd, benhnhan.Giayxacnhancutru, benhnhan.Dienthoaiqh, benhnhan.Cmndqh
                             }, this.trans);
                         if (benhnhan.Giayluu != null)
                         {
                             PgUpdate(ClsTableName.tbl_c_psdangky, new[] { "mabn", "makb" }, new[] { "mabn", "makb", "giayluu" },
                             new object[] { benhnhan.Mabn, benhnhan.Makb, benhnhan.Giayluu }, this.trans);
                         }
+                        if (benhnhan.Giayluuchuyentuyen != null)
+                            PgUpdate(ClsTableName.tbl_c_psdangky, new[] { "mabn", "makb" }, new[] { "mabn", "makb", "giayluuchuyentuyen" },
+                            new object[] { benhnhan.Mabn, benhnhan.Makb, benhnhan.Giayluuchuyentuyen }, this.trans);
                         //---------------------
                         //Update thong tin khambenh
                         //---------------------
@@ -1468,13 +1474,13 @@ WHERE COALESCE(PS.tiepnhan, '') =''
                         sql = "";
                         sql = sql + " update " + ClsTableName.tbl_c_khambenh;
                         sql = sql + " set maicd = (select maicd from " + ClsTableName.tbl_c_chungtu
-                            + " where mabn=:mabn and makb=:makb and maphong=:maphong and xoa = 0 order by maicd limit 1), ";
+                            + " where mabn=:mabn and makh=:makb and maphong=:maphong and xoa = 0 order by maicd limit 1), ";
                         sql = sql + " kqcdoan = (select kqcdoan from " + ClsTableName.tbl_c_chungtu
-                            + " where mabn=:mabn and makb=:makb and maphong=:maphong and xoa = 0 order by kqcdoan limit 1), ";
+                            + " where mabn=:mabn and makh=:makb and maphong=:maphong and xoa = 0 order by kqcdoan limit 1), ";
                         sql = sql + " maicdp = (select maicdp from " + ClsTableName.tbl_c_chungtu
-                            + " where mabn=:mabn and makb=:makb and maphong=:maphong and xoa = 0 order by maicdp limit 1), ";
+                            + " where mabn=:mabn and makh=:makb and maphong=:maphong and xoa = 0 order by maicdp limit 1), ";
                         sql = sql + " kqcdoanp = (select kqcdoanp from " + ClsTableName.tbl_c_chungtu
-                            + " where mabn=:mabn and makb=:makb and maphong=:maphong and xoa = 0 order by kqcdoanp limit 1) ";
+                            + " where mabn=:mabn and makh=:makb and maphong=:maphong and xoa = 0 order by kqcdoanp limit 1) ";
                         sql = sql + " where mabn=:mabn and makb=:makb and maphong=:maphong; ";
                         cmd = new NpgsqlCommand(sql, bsConn);
                         cmd.Parameters.Add("mabn", NpgsqlDbType.Varchar).Value = pMaBn;

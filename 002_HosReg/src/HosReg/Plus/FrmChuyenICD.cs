@@ -41,6 +41,7 @@ namespace HosReg.Plus
             dgBenhNhan.DataSource = dtBenhNhan;
             txtMaBn.DataBindings.Clear();
             txtMaKb.DataBindings.Clear();
+            txtMaBn.Text = txtMaKb.Text = "";    // an empty list binds nothing: no patient is left chosen
             txtMaBn.DataBindings.Add("Text", dtBenhNhan, "mabn");
             txtMaKb.DataBindings.Add("Text", dtBenhNhan, "makb");
         }

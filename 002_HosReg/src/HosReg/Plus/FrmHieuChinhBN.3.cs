@@ -63,8 +63,8 @@ namespace HosReg.Plus
             this.objBenhNhan.benhnhan.Giayluu = ((this.txtGiayLuu.Text.Trim() != "") && (this.txtGiayLuu.Text.Trim() != ("giayluu_" + this.txtMakb.Text.Trim()))) ? File.ReadAllBytes(this.txtGiayLuu.Text) : null;
             this.objBenhNhan.benhnhan.Tungaytd = new DateTime?(this.cboDTTuNgay.Value);
             this.objBenhNhan.benhnhan.Denngaytd = new DateTime?(this.cboDTDenNgay.Value);
-            // Same placeholder rule as Giayluu, using the "giayluucv_" prefix.
-            this.objBenhNhan.benhnhan.Giayluuchuyentuyen = ((this.txtGiayLuuCv.Text.Trim() != "") && (this.txtGiayLuuCv.Text.Trim() != ("giayluucv_" + this.txtMakb.Text.Trim()))) ? File.ReadAllBytes(this.txtGiayLuuCv.Text) : null;
+            // Same placeholder rule as Giayluu, using the "giaycv_" prefix.
+            this.objBenhNhan.benhnhan.Giayluuchuyentuyen = ((this.txtGiayLuuCv.Text.Trim() != "") && (this.txtGiayLuuCv.Text.Trim() != ("giaycv_" + this.txtMakb.Text.Trim()))) ? File.ReadAllBytes(this.txtGiayLuuCv.Text) : null;
 
             this.objBenhNhan.benhnhan.Cdoantd = this.txtChanDoanTD.Text.Trim();
             this.objBenhNhan.benhnhan.Huyetap = this.numHuyetAp.Text.Trim();

@@ -122,7 +122,7 @@ namespace LORDELIX.HospitalLib.Forms
                     delAllNhanVien();
                     break;
                 case "btnCapNhat":
-                    statusForm = StatusEnum.Edit;
+                    if (txtMaHd.Text.Trim() != "") statusForm = StatusEnum.Edit;
                     break;
                 case "btnLuu":
                     // If Luu returns false, the form stays in edit mode with the changes still in
