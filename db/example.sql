@@ -13,20 +13,21 @@ INSERT INTO dmquocgia VALUES ('VN', 'Việt Nam');
 INSERT INTO dmdantoc VALUES ('01', 'Kinh');
 INSERT INTO dmtongiao VALUES ('00', 'Không');
 INSERT INTO dmnghe VALUES ('01', 'Công nhân');
+INSERT INTO dmchucvu VALUES ('00', 'Không');
 INSERT INTO dmtinh VALUES ('79', 'TP Hồ Chí Minh');
 INSERT INTO dmxa4750 (id, maxa, tenxa, matinh, tentinh, viettat, loai)
     VALUES ('26734', '26734', 'Phường Sài Gòn', '79', 'TP Hồ Chí Minh', 'SG', 0), ('26740', '26740', 'Phường Tân Định', '79', 'TP Hồ Chí Minh', 'TD', 0);
-INSERT INTO dmbenhvien (mabv, tenbv, matinh, tuyencmkt, cskcb, xoa) VALUES ('79001', 'Bệnh viện thử', '79', 3, '1', 0);
+INSERT INTO dmbenhvien (mabv, tenbv, matinh, tuyencmkt, cskcb, xoa, bhyt) VALUES ('79001', 'Bệnh viện thử', '79', 3, '1', 0, 1);
 INSERT INTO dmnoicapthe VALUES ('79', 'BHXH TP Hồ Chí Minh');
 INSERT INTO dmdoituong (madt, tendt, bhyt, cothe, xoa) VALUES ('01', 'Bảo hiểm y tế', 1, 1, 0), ('06', 'Thu phí', 0, 0, 0);
-INSERT INTO dmchucai (macc, maql, moi, ptthu, ptngansach, vanchuyen, sotltt_ktc) VALUES ('DN', '4', 1, 80, 0, '0', '0'), ('HT', '3', 1, 95, 0, '0', '0');
+INSERT INTO dmchucai (macc, maql, moi, ptthu, ptngansach, vanchuyen, sotltt_ktc, madt) VALUES ('DN', '4', 1, 80, 0, '0', '0', '01'), ('HT', '3', 1, 95, 0, '0', '0', '01');
 INSERT INTO dmdonvihd (madvhd, tendvhd, khoa) VALUES ('HD01', 'Công ty thử', false);
 INSERT INTO dmicd (maicd, tenviet, xoa) VALUES ('J00', 'Viêm mũi họng cấp', 0), ('J06', 'Nhiễm trùng hô hấp trên cấp', 0);
 
-INSERT INTO dmbenhnhan (mabn, holot, ten, ngaysinh, gioitinh, maqg, diachi, maxa, madt, matg, manghe, dienthoai, cmnd) VALUES
-    ('25000001', 'NGUYỄN VĂN', 'AN', '1980-05-01', 1, 'VN', '12 Lê Lợi', '26734', '01', '00', '01', '0901234567', '079080000001'),
-    ('25000002', 'TRẦN THỊ', 'BÌNH', '1992-11-20', 0, 'VN', '5 Hai Bà Trưng', '26740', '01', '00', '01', '0912345678', '079192000002'),
-    ('25000003', 'LÊ MINH', 'CƯỜNG', '2015-02-14', 1, 'VN', '40 Pasteur', '26734', '01', '00', '01', '0987654321', '');
+INSERT INTO dmbenhnhan (mabn, holot, ten, ngaysinh, gioitinh, maqg, diachi, maxa, madt, matg, manghe, dienthoai, cmnd, macv) VALUES
+    ('25000001', 'NGUYỄN VĂN', 'AN', '1980-05-01', 1, 'VN', '12 Lê Lợi', '26734', '01', '00', '01', '0901234567', '079080000001', '00'),
+    ('25000002', 'TRẦN THỊ', 'BÌNH', '1992-11-20', 0, 'VN', '5 Hai Bà Trưng', '26740', '01', '00', '01', '0912345678', '079192000002', '00'),
+    ('25000003', 'LÊ MINH', 'CƯỜNG', '2015-02-14', 1, 'VN', '40 Pasteur', '26734', '01', '00', '01', '0987654321', '', '00');
 
 INSERT INTO psdangky (mabn, makb, ngaydk, thangkt, namkt, tuoi, dvttuoi, madt, mathe, ngaybd, ngaykt, mabvdk, mabvkb, manoicap, maicd,
                       tuyen, maphong, taikhoan, bant, dain, madvhd, tienck)

@@ -50,7 +50,10 @@ namespace OTH.XForms.HosBHXH
             text.Text = "Thông tin thẻ:\r\n" + string.Join("\r\n", fields.AllKeys.Select(k => k + ": " + fields[k]))
                 + "\r\n\r\nKết quả cổng BHXH:\r\n" + string.Join("\r\n", answer.Select(a => a.Key + ": " + a.Value));
             Form frm = new Form { Text = "Kiểm tra thông tuyến", Size = new Size(420, 400), StartPosition = FormStartPosition.CenterParent, ShowInTaskbar = false };
+            Button ok = new Button { Text = "Đóng", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK };
             frm.Controls.Add(text);
+            frm.Controls.Add(ok);
+            frm.AcceptButton = frm.CancelButton = ok;
             if (pDialog) frm.ShowDialog(owner);
             else frm.Show(owner);
         }

@@ -1616,13 +1616,13 @@ WHERE COALESCE(PS.tiepnhan, '') =''
         public string GetPTThu(string pMacc, string pMaql)
         {
             return GetOneRowH("SELECT COALESCE(ptthu, 0) as ptthu  FROM " + ClsTableName.tbl_dmchucai,
-                                "macc", pMacc, "moi = 1 and maql = '" + pMaql + "'")["ptthu"] + "";
+                                "macc", pMacc, "moi = 1 and maql = '" + pMaql + "'")?["ptthu"] + "";
         }
 
         public string GetSotltt(string pMacc, string pMaql)
         {
             return GetOneRowH("SELECT sotltt_ktc FROM " + ClsTableName.tbl_dmchucai,
-                                "macc", pMacc, "moi = 1 and maql = '" + pMaql + "'")["sotltt_ktc"] + "";
+                                "macc", pMacc, "moi = 1 and maql = '" + pMaql + "'")?["sotltt_ktc"] + "";
         }
 
         public string GetPTThuHienTai(string pMabn, string pMakb)

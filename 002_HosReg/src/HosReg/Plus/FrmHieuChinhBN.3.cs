@@ -171,7 +171,7 @@ namespace HosReg.Plus
             {
                 if (this.objBenhNhan.benhnhan.Tuyen == 0)
                 {
-                    this.objBenhNhan.benhnhan.Vanchuyen = ((this.iBHYT == 1) || (this.iBHYT == 2)) ? Convert.ToInt32("0" + this.objBenhNhan.GetVanChuyen(this.txtBHMoi1.Text.Trim(), this.txtBHMoi2.Text.Trim())["vanchuyen"]?.ToString()) : 0;
+                    this.objBenhNhan.benhnhan.Vanchuyen = ((this.iBHYT == 1) || (this.iBHYT == 2)) ? Convert.ToInt32("0" + this.objBenhNhan.GetVanChuyen(this.txtBHMoi1.Text.Trim(), this.txtBHMoi2.Text.Trim())?["vanchuyen"]?.ToString()) : 0;
                 }
                 else
                 {
@@ -180,7 +180,7 @@ namespace HosReg.Plus
             }
             else
             {
-                this.objBenhNhan.benhnhan.Vanchuyen = ((this.iBHYT == 1) || (this.iBHYT == 2)) ? Convert.ToInt32("0" + this.objBenhNhan.GetVanChuyen(this.txtBHMoi1.Text.Trim(), this.txtBHMoi2.Text.Trim())["vanchuyen"]?.ToString()) : 0;
+                this.objBenhNhan.benhnhan.Vanchuyen = ((this.iBHYT == 1) || (this.iBHYT == 2)) ? Convert.ToInt32("0" + this.objBenhNhan.GetVanChuyen(this.txtBHMoi1.Text.Trim(), this.txtBHMoi2.Text.Trim())?["vanchuyen"]?.ToString()) : 0;
             }
             if (this.objBenhNhan.benhnhan.Mathe != "")
             {
