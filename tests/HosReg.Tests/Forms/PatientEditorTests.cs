@@ -107,6 +107,7 @@ namespace HosReg.Tests.Forms
             Assert.Equal("99 Nguyễn Huệ|SÁU", Db.Value("select diachi || '|' || ten from current.dmbenhnhan where mabn = 'Q5001'"));
             Assert.Equal(80m, Db.Value("select mach from current.khambenh where makb = 'Q5K1'"));
             Assert.Equal(1L, Db.Value("select count(*) from current.nhatky where noidung like '%(Q5K1)%Địa chỉ (1 Đường Q5 -> 99 Nguyễn Huệ)%'"));
+            Assert.Equal(0L, Db.Value("select count(*) from current.nhatky where noidung like '%(Q5K1)%phiếu thu%'")); // no receipt: no receipt note
             // The stored photo and transfer paper, which the editor does not touch, are kept.
             Assert.NotNull(Db.Value("select hinh from current.dmbenhnhan where mabn = 'Q5001'") as byte[]);
             Assert.NotNull(Db.Value("select giayluuchuyentuyen from current.psdangky where makb = 'Q5K1'") as byte[]);

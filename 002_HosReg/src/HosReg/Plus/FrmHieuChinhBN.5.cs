@@ -283,9 +283,8 @@ namespace HosReg.Plus
                                     cophieuthu = MsgBoxAdv.Confirm("Bệnh nhân đã có phiếu thu tiền.\n\nNếu tiếp tục vui lòng thông báo đến bộ phận viện phí để cập nhật thông tin phiếu thu và Hoá đơn điện tử nếu có!\nTiếp tục thực hiện?");
                                     if (!cophieuthu) return;
                                 }
-                                // The note is appended to the log every time, whether or not a
-                                // receipt exists.
-                                objBenhNhan.benhnhan.Nhatky["noidung"] += "\nChỉnh thông tin khi đã có phiếu thu.";
+                                // The note goes to the log when the user went on over a receipt.
+                                if (cophieuthu) objBenhNhan.benhnhan.Nhatky["noidung"] += "\nChỉnh thông tin khi đã có phiếu thu.";
                                 // Prefixing "0" turns an empty or null "bant" into 0, so a missing
                                 // value counts as outpatient.
                                 int iBant = Convert.ToInt32("0" + dgBenhNhan.GetValue("bant"));
