@@ -3,6 +3,7 @@
 -- one with diagnosis J00). Load after db/create.sh:  psql -h 127.0.0.1 -U postgres -d hosreg -f db/example.sql
 SET search_path = current, public;
 
+DELETE FROM system WHERE tents IN ('mabvbh', 'matinh', 'cap');  -- schema.sql's defaults, replaced below
 INSERT INTO system (tents, giatri) VALUES ('mabvbh', '79001'), ('matinh', '79'), ('phuongxa', '0'), ('hangbv', '3'),
     ('cap', '3'), ('tuyenbv', '0'), ('luongtt', '1800000'), ('sothang_ltt', '1'), ('ngoaitru.phieuthu', '0'), ('dmdiaphuong', '0');
 INSERT INTO thangkt (thang, ngaybd, ngaykt, khoa)

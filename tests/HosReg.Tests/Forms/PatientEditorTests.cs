@@ -79,6 +79,14 @@ namespace HosReg.Tests.Forms
         // editor; "Cập nhật" lists the day's patients, the Q5 patient is picked and "Chỉnh" pressed.
         private FrmHieuChinhBN OpenAndEdit()
         {
+            FrmHieuChinhBN f = Open();
+            Press(f, "btnChinh");
+            Assert.False(f.bKetThuc);
+            return f;
+        }
+
+        private FrmHieuChinhBN Open()
+        {
             FrmHieuChinh main = new FrmHieuChinh("Hiệu chỉnh thông tin bệnh nhân", dNgay, "", true, true, true, Environment.UserName, Environment.MachineName,
                 "HosReg", false, "", true, sThang, sThang + "/" + sNam, sNam, false);
             main.Show();
@@ -90,8 +98,6 @@ namespace HosReg.Tests.Forms
             Application.DoEvents();
             Assert.Equal("Q5K1", ((Control)F(f, "txtMakb")).Text);
             Assert.Equal("1 Đường Q5", ((Control)F(f, "txtDiaChi")).Text);
-            Press(f, "btnChinh");
-            Assert.False(f.bKetThuc);
             return f;
         }
 
@@ -112,6 +118,69 @@ namespace HosReg.Tests.Forms
             Assert.NotNull(Db.Value("select hinh from current.dmbenhnhan where mabn = 'Q5001'") as byte[]);
             Assert.NotNull(Db.Value("select giayluuchuyentuyen from current.psdangky where makb = 'Q5K1'") as byte[]);
             Assert.Equal("giaycv_Q5K1", ((Control)F(f, "txtGiayLuuCv")).Text);
+        }
+
+        [Fact]
+        public void CommuneAbbreviationAndResidencePaper_AreSaved()
+        {
+            Db.Exec("delete from current.dmxa4750 where id = 'Q5X'");
+            Db.Exec("insert into current.dmxa4750 (id, maxa, tenxa, matinh, tentinh, viettat, loai) select 'Q5X', 'Q5X', 'Xã Q5', giatri, 'Tỉnh Q5', 'Q5V', 0 from current.system where tents = 'matinh' limit 1");
+            string sFile = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllBytes(sFile, new byte[] { 7, 8, 9 });
+            FrmHieuChinhBN f = OpenAndEdit();
+            Text(f, "txtVietTat", "Q5V");
+            Invoke(f, "txtVietTat_Leave", null, EventArgs.Empty);
+            Assert.Equal("Xã Q5, Tỉnh Q5", ((Control)F(f, "txtPhuongXa")).Text);
+            ((CheckBox)F(f, "chkXNGiayLuu")).Checked = true;
+            Text(f, "txtGiayLuu", sFile);
+            Press(f, "btnLuu");
+            Assert.True(f.bKetThuc, string.Join("\n", boxes));
+            Assert.Equal("Q5X", Db.Value("select maxa from current.dmbenhnhan where mabn = 'Q5001'"));
+            Assert.Equal(new byte[] { 7, 8, 9 }, Db.Value("select giayluu from current.psdangky where makb = 'Q5K1'"));
+            Assert.Equal("giayluu_Q5K1", ((Control)F(f, "txtGiayLuu")).Text);
+        }
+
+        [Fact]
+        public void CardCategoryChosen_WritesTheCardRow()
+        {
+            Db.Exec("update current.psdangky set madt = 'Q5T', mathe = '' where makb = 'Q5K1'");
+            Db.Exec("delete from current.dmnoicapthe where manoicap = 'Q5'");
+            Db.Exec("insert into current.dmnoicapthe values ('Q5', 'Nơi cấp Q5')");
+            FrmHieuChinhBN f = OpenAndEdit();
+            Text(f, "txtMaDT", "Q5B");
+            Invoke(f, "txtMaDT_Leave", null, EventArgs.Empty);
+            Text(f, "txtBH", "Q54Q57900000009");
+            Text(f, "txtMaBVDK", "Q5BV");
+            Invoke(f, "txtMaBVDK_Leave", null, EventArgs.Empty);
+            Press(f, "btnLuu");
+            Assert.True(f.bKetThuc, string.Join("\n", boxes));
+            Assert.Equal("Q5B|Q54Q57900000009", Db.Value("select madt || '|' || mathe from current.psdangky where makb = 'Q5K1'"));
+            Assert.Equal("Q54Q57900000009|Q5|" + sNam, Db.Value("select mathe || '|' || macc || '|' || namkt from current.dmthebhyt where mabn = 'Q5001'"));
+        }
+
+        // The QR payload is split on '|': card, -, full name, birth date ddMMyyyy; with no portal
+        // address the stand-in hands the card back, and a card sets category 01.
+        [Fact]
+        public void InsuranceLookup_FillsCardNameAndBirthDateFromTheQrPayload()
+        {
+            Db.Exec("insert into current.dmdoituong (madt, tendt, bhyt, cothe, xoa) select '01', 'BHYT', 1, 1, 0 where not exists (select 1 from current.dmdoituong where madt = '01')");
+            FrmHieuChinhBN f = OpenAndEdit();
+            Text(f, "txtBHXH", "Q54797900000009|079|TRẦN VĂN BẢY|15031990");
+            Invoke(f, "txtBHXH_ButtonClick", null, EventArgs.Empty);
+            Assert.Equal("Q54797900000009|TRẦN VĂN|BẢY|15/03/1990|01", string.Join("|", new[] { "txtBH", "txtHoLot", "txtTen", "ccboNgaySinh", "txtMaDT" }.Select(b => ((Control)F(f, b)).Text)));
+        }
+
+        [Fact]
+        public void MinimumWageUpdate_WritesTheTickedVisit()
+        {
+            Db.Exec("update current.dmchucai set sotltt_ktc = 2 where macc = 'Q5'");
+            FrmHieuChinhBN f = Open();
+            f.GetType().GetField("fLuongTT", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(f, 1000f);
+            ((DataTable)F(f, "dtBenhNhan")).Select("mabn = 'Q5001'")[0]["chon"] = true;
+            Invoke(f, "btnCapNhatLuongTT_Click", null, EventArgs.Empty);
+            Assert.Equal("Cập nhật thành công.", boxes.Last());
+            Assert.Equal("1000|2000", Db.Value("select luongtt || '|' || tienthu_ktc from current.psdangky where makb = 'Q5K1'"));
+            Assert.Equal(1L, Db.Value("select count(*) from current.nhatky where tacvu = 'Cập nhật lương tối thiểu' and noidung like '%Q5K1%-->1000'"));
         }
 
         [Fact]

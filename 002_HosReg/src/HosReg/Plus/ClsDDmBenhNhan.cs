@@ -1049,7 +1049,7 @@ WHERE COALESCE(PS.tiepnhan, '') =''
                     {
                         arrField = new[] { "mabn", "mathe", "ngaybd", "ngaykt", "mabvdk", "mabvkb", "manoicap", "macc", "namkt", "themoi","khoa" };
                         arrType = new[] { NpgsqlDbType.Varchar, NpgsqlDbType.Varchar, NpgsqlDbType.Date, NpgsqlDbType.Date,NpgsqlDbType.Varchar, NpgsqlDbType.Varchar,
-                                        NpgsqlDbType.Varchar, NpgsqlDbType.Varchar, NpgsqlDbType.Varchar, NpgsqlDbType.Numeric, NpgsqlDbType.Numeric
+                                        NpgsqlDbType.Varchar, NpgsqlDbType.Varchar, NpgsqlDbType.Integer, NpgsqlDbType.Numeric, NpgsqlDbType.Numeric
                                     };
 
                         if (GetOneRow("select mabn from " + ClsTableName.tbl_dmthebhyt

@@ -48,12 +48,12 @@ namespace HosReg.Plus
                             // unless system setting laygiadan is "1"; other categories always use
                             // the cash price.
                             if ((objBenhNhan.GetSystem("laygiadan") + "") == "1")
-                                txtCongKham.Text = Convert.ToDouble("0" + htTienCK["giadan"]) + "";
-                            else txtCongKham.Text = Convert.ToDouble("0" + htTienCK["giabh"]) + "";
+                                txtCongKham.Text = Convert.ToDouble("0" + htTienCK?["giadan"]) + "";
+                            else txtCongKham.Text = Convert.ToDouble("0" + htTienCK?["giabh"]) + "";
                         }
                         else
                         {
-                            txtCongKham.Text = Convert.ToDouble("0" + htTienCK["giadan"]) + "";
+                            txtCongKham.Text = Convert.ToDouble("0" + htTienCK?["giadan"]) + "";
                             // Non-insured categories are forced to in-route, and the route group
                             // is disabled so that choice cannot be changed.
                             optCungTuyen.Checked = true;
