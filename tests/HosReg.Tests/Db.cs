@@ -32,6 +32,16 @@ namespace HosReg.Tests
             return cmd.ExecuteNonQuery();
         }
 
+        /// <summary>
+        /// The statistics period row of pNgay's month ("m/yyyy", first to last day), unless there is one.
+        /// </summary>
+        public static void MonthRow(DateTime pNgay)
+        {
+            DateTime dau = new DateTime(pNgay.Year, pNgay.Month, 1);
+            Exec("insert into current.thangkt (thang, ngaybd, ngaykt) select :p0, :p1, :p2 where not exists (select 1 from current.thangkt where thang = :p0)",
+                pNgay.Month + "/" + pNgay.Year, dau, dau.AddMonths(1).AddDays(-1));
+        }
+
         public static object Value(string sql, params object[] values)
         {
             NpgsqlCommand cmd = new NpgsqlCommand(sql, Open());

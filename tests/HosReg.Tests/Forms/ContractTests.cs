@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using Janus.Windows.GridEX;
 using LibraryApp;
 using LORDELIX.HospitalLib.Forms;
 using Xunit;
+using static HosReg.Tests.Forms.Reflect;
 
 namespace HosReg.Tests.Forms
 {
@@ -40,16 +40,6 @@ namespace HosReg.Tests.Forms
         {
             if (f != null && !f.IsDisposed) f.Dispose();
             MsgBoxAdv.Show = MessageBox.Show;
-        }
-
-        private static object F(object o, string name)
-        {
-            return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-        }
-
-        private static void Invoke(object o, string name, params object[] args)
-        {
-            o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, args);
         }
 
         // Presses a button: btnClick routes by the sender's Name.

@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using HosReg.Plus;
 using LibraryApp;
 using Xunit;
+using static HosReg.Tests.Forms.Reflect;
 
 namespace HosReg.Tests.Forms
 {
@@ -33,24 +34,13 @@ namespace HosReg.Tests.Forms
             Db.Exec("delete from current.dmicd where maicd like 'Q6%'");
             Db.Exec("delete from current.dmcls where macls like 'Q6%'");
             Db.Exec("delete from current.dmdonvihd where madvhd like 'Q6%'");
-            Db.Exec("insert into current.thangkt (thang, ngaybd, ngaykt) select :p0, :p1, :p2 where not exists (select 1 from current.thangkt where thang = :p0)",
-                sThang + "/" + sNam, new DateTime(dNgay.Year, dNgay.Month, 1), new DateTime(dNgay.Year, dNgay.Month, 1).AddMonths(1).AddDays(-1));
+            Db.MonthRow(dNgay);
             Db.Exec("insert into current.dmbenhnhan (mabn, holot, ten, gioitinh) values ('Q61', 'NGUYỄN', 'MỘT', 1), ('Q62', 'TRẦN', 'HAI', 0)");
         }
 
         public void Dispose()
         {
             MsgBoxAdv.Show = MessageBox.Show;
-        }
-
-        private static object F(object o, string name)
-        {
-            return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-        }
-
-        private static void Invoke(object o, string name, params object[] args)
-        {
-            o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, args);
         }
 
         private static void Click(Form f, string handler)

@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using HosReg.Plus;
 using LibraryApp;
 using Xunit;
+using static HosReg.Tests.Forms.Reflect;
 
 namespace HosReg.Tests.Forms
 {
@@ -32,8 +33,7 @@ namespace HosReg.Tests.Forms
             Db.Exec("delete from current.dmbenhvien where mabv like 'Q5%'");
             Db.Exec("delete from current.dmcls where macls like 'Q5%'");
             Db.Exec("delete from current.dmquocgia where maqg = 'Q5'");
-            Db.Exec("insert into current.thangkt (thang, ngaybd, ngaykt) select :p0, :p1, :p2 where not exists (select 1 from current.thangkt where thang = :p0)",
-                sThang + "/" + sNam, new DateTime(dNgay.Year, dNgay.Month, 1), new DateTime(dNgay.Year, dNgay.Month, 1).AddMonths(1).AddDays(-1));
+            Db.MonthRow(dNgay);
             Db.Exec("insert into current.dmquocgia values ('Q5', 'Quốc gia Q5')");
             Db.Exec("insert into current.dmdoituong (madt, tendt, bhyt, cothe, xoa, macls) values ('Q5B', 'BHYT Q5', 1, 1, 0, 'Q5KB'), ('Q5T', 'Thu phí Q5', 0, 0, 0, 'Q5KB')");
             Db.Exec("insert into current.dmchucai (macc, madt, maql, moi, ptthu, ptngansach, vanchuyen, sotltt_ktc) values ('Q5', '01', '4', 1, 80, 0, 0, 0)");
@@ -52,16 +52,6 @@ namespace HosReg.Tests.Forms
         public void Dispose()
         {
             MsgBoxAdv.Show = MessageBox.Show;
-        }
-
-        private static object F(object o, string name)
-        {
-            return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-        }
-
-        private static void Invoke(object o, string name, params object[] args)
-        {
-            o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, args);
         }
 
         private static void Text(Form f, string box, string text)
