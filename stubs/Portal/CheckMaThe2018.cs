@@ -1,7 +1,7 @@
 // Stands in for the national insurance (BHXH) portal's card check form "kiểm tra thông tuyến" (2018 API):
 // OTH.XForms.HosBHXH.ECheckMaThe2018. setCheckMaThe takes the card data, showFormThongTuyen sends it to
 // the portal named by the setting "bhxh.url" (see PortalClient) and shows a small window with the card
-// data and the portal's answer; with no address set the answer is the card given, with result "000".
+// data and the portal's answer; with no address set the answer says the portal was not reached.
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Drawing;
@@ -42,9 +42,7 @@ namespace OTH.XForms.HosBHXH
         // pHienThi: show the window at all; pDialog: modal over the owner.
         public void showFormThongTuyen(bool pHienThi, bool pDialog)
         {
-            Dictionary<string, string> answer = PortalClient.Address("bhxh.url") == ""
-                ? new Dictionary<string, string> { { "maKetQua", "000" }, { "maThe", fields["maThe"] } }
-                : PortalClient.Post("bhxh.url", fields);
+            Dictionary<string, string> answer = PortalClient.Post("bhxh.url", fields);
             if (!pHienThi) return;
             TextBox text = new TextBox { Multiline = true, ReadOnly = true, Dock = DockStyle.Fill, ScrollBars = ScrollBars.Vertical };
             text.Text = "Thông tin thẻ:\r\n" + string.Join("\r\n", fields.AllKeys.Select(k => k + ": " + fields[k]))

@@ -1,8 +1,7 @@
 // Stands in for the national insurance (BHXH) portal's card look-up "nhận lịch sử KCB" (2018 API):
 // OTH.Adapter.HosBHXH.ACheckTheBHYT2018.NhanLichSuKCB and its answer
 // OTH.Entity.HosBHXH.ECheckTheBHYT2018.KQNhanLichSuKCB2018. The portal's address is the setting
-// "bhxh.url" (see PortalClient); when it is not set the card given is echoed back as the answer
-// (maKetQua "000"; the fields it was not given are "").
+// "bhxh.url" (see PortalClient); when it is not set the answer is a failed lookup (no new card code).
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using OTH.Portal;
@@ -38,8 +37,6 @@ namespace OTH.Adapter.HosBHXH
         /// </summary>
         public static KQ NhanLichSuKCB(string pMaThe, string pHoTen, string pNgaySinh)
         {
-            if (PortalClient.Address("bhxh.url") == "")
-                return new KQ { maKetQua = "000", maKetQua_dg = "", maTheMoi = pMaThe, ngaySinh = pNgaySinh, gioiTinh = "", diaChi = "", maDKBD = "", gtTheTuMoi = "", gtTheDenMoi = "" };
             NameValueCollection fields = new NameValueCollection();
             fields.Add("maThe", pMaThe);
             fields.Add("hoTen", pHoTen);

@@ -1,7 +1,7 @@
 // Shared by the stand-ins for the national insurance (BHXH) portal and the e-invoice service: sends
 // the given fields as an HTTP form POST to the address named by a setting in the program's config
 // (appSettings "bhxh.url" / "hddt.url") and reads the answer back as "name=value" lines.
-// With no address set there is nothing to ask and the callers answer from what they were given.
+// With no address set the portal is not reached: the answer holds only a result code saying so.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -27,6 +27,12 @@ namespace OTH.Portal
         public static Dictionary<string, string> Post(string pSetting, NameValueCollection pFields)
         {
             Dictionary<string, string> answer = new Dictionary<string, string>();
+            if (Address(pSetting) == "")
+            {
+                answer["maKetQua"] = "-1";
+                answer["maKetQua_dg"] = "Không kết nối được cổng: chưa đặt địa chỉ " + pSetting;
+                return answer;
+            }
             using (WebClient client = new WebClient())
             {
                 string text = Encoding.UTF8.GetString(client.UploadValues(Address(pSetting), pFields));

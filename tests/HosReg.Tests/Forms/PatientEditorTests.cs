@@ -12,7 +12,7 @@ using static HosReg.Tests.Forms.Reflect;
 namespace HosReg.Tests.Forms
 {
     /// <summary>
-    /// Issue 5: correcting a patient in FrmHieuChinhBN, opened by FrmHieuChinh as the start does.
+    /// Correcting a patient in FrmHieuChinhBN, opened by FrmHieuChinh as the start does.
     /// Codes start with "Q5".
     /// </summary>
     public class PatientEditorTests : IDisposable
@@ -148,16 +148,18 @@ namespace HosReg.Tests.Forms
             Assert.Equal("Q54Q57900000009|Q5|" + sNam, Db.Value("select mathe || '|' || macc || '|' || namkt from current.dmthebhyt where mabn = 'Q5001'"));
         }
 
-        // The QR payload is split on '|': card, -, full name, birth date ddMMyyyy; with no portal
-        // address the stand-in hands the card back, and a card sets category 01.
+        // The QR payload is split on '|' and sent to the portal; with no portal address the lookup
+        // fails, its result is shown and the patient's boxes stay as they were.
         [Fact]
-        public void InsuranceLookup_FillsCardNameAndBirthDateFromTheQrPayload()
+        public void InsuranceLookup_WithoutThePortal_LeavesThePatientAsItWas()
         {
-            Db.Exec("insert into current.dmdoituong (madt, tendt, bhyt, cothe, xoa) select '01', 'BHYT', 1, 1, 0 where not exists (select 1 from current.dmdoituong where madt = '01')");
+            string[] names = { "txtBH", "txtHoLot", "txtTen", "ccboNgaySinh", "txtMaDT", "txtMaBVDK", "ccboNgayBD", "ccboNgayKT" };
             FrmHieuChinhBN f = OpenAndEdit();
+            string before = string.Join("|", names.Select(b => ((Control)F(f, b)).Text)) + "|" + ((Janus.Windows.GridEX.EditControls.MultiColumnCombo)F(f, "mcboGioiTinh")).Value;
             Text(f, "txtBHXH", "Q54797900000009|079|TRẦN VĂN BẢY|15031990");
             Invoke(f, "txtBHXH_ButtonClick", null, EventArgs.Empty);
-            Assert.Equal("Q54797900000009|TRẦN VĂN|BẢY|15/03/1990|01", string.Join("|", new[] { "txtBH", "txtHoLot", "txtTen", "ccboNgaySinh", "txtMaDT" }.Select(b => ((Control)F(f, b)).Text)));
+            Assert.StartsWith("-1-", boxes.Last());
+            Assert.Equal(before, string.Join("|", names.Select(b => ((Control)F(f, b)).Text)) + "|" + ((Janus.Windows.GridEX.EditControls.MultiColumnCombo)F(f, "mcboGioiTinh")).Value);
         }
 
         [Fact]
