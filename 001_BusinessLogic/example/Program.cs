@@ -20,9 +20,16 @@ namespace Example
             LibraryApp.ClsConnection.conn.Open();
 
             string mabn = new RegSoBN().GetMaBN();
-            string makb = new RegSoKB().GetMaKB();
+            string makb = mabn == "" ? "" : new RegSoKB().GetMaKB();
             if (mabn == "" || makb == "")
             {
+                if (mabn != "")
+                {
+                    // No visit number: the patient number goes back to the pool.
+                    RegSoBN back = new RegSoBN();
+                    back.sobn.Mabn = mabn;
+                    back.Update();
+                }
                 Console.WriteLine("No free number in current.sobn or current.sokb.");
                 return 1;
             }

@@ -48,7 +48,7 @@ namespace DataAccess.Adapters
 
                 // This column list is shared by every search field. Only the WHERE clause differs
                 // between branches.
-                s = "SELECT bn.mabn, holot, ten, (holot || '' || ten) as hoten, hinh, ngaysinh,";
+                s = "SELECT bn.mabn, holot, ten, (holot || ' ' || ten) as hoten, hinh, ngaysinh,";
                 s += " cast(bn.gioitinh as int), (case when bn.gioitinh = 0 then 'Nữ' else 'Nam' end) as gt,";
                 // Age is derived from the day difference. A difference of 0 days is shown as 1.
                 // Under 30 days the raw day count is used. From 30 to 2160 days the count is
@@ -300,6 +300,7 @@ namespace DataAccess.Adapters
                     s += "    order by a.number asc";
                 }
                 cmd = new NpgsqlCommand(s, bsConn);
+                cmd.Parameters.Add("ngaykham", NpgsqlTypes.NpgsqlDbType.Date).Value = pNgay.Date;
                 da = new NpgsqlDataAdapter(cmd);
                 da.Fill(dt);
                 return dt;
@@ -320,12 +321,12 @@ namespace DataAccess.Adapters
         }
 
         /// <summary>
-        /// " AND" the column's date equals the day of pNgay; the command binds no parameter, so the
-        /// day is written into the text.
+        /// " AND" the column's date equals the parameter :ngaykham, which the caller binds to the
+        /// day of pNgay.
         /// </summary>
         private string GetWhereNgayKham(ref DateTime pNgay, string pColumn)
         {
-            return " AND " + pColumn + "::date = '" + pNgay.ToString("yyyy-MM-dd") + "'::date ";
+            return " AND " + pColumn + "::date = :ngaykham ";
         }
 
         /// <summary>

@@ -39,12 +39,12 @@ namespace DH.XML4750.Adapters
 
         /// <summary>
         /// Communes of the administrative level the dmdiaphuong setting picks (as the abbreviation
-        /// list of DmXaAdapter.GetVietTat), only province pMaTinh when pTinh is ticked.
+        /// list of DmXaAdapter.GetVietTat), only province :matinh when pTinh is ticked.
         /// </summary>
-        private static string sqlXa(CheckBox pTinh, string pMaTinh)
+        private static string sqlXa(CheckBox pTinh)
         {
             return " SELECT viettat, maxa, tenxa, tenhuyen, tentinh FROM " + DataAccess.ClsTableName.tbl_dmxa4750
-                + " WHERE " + SQLDmxa4750ByLoai("") + " AND " + SQLWHEREByOnlyTrongTinh("", pTinh.Checked, pMaTinh);
+                + " WHERE " + SQLDmxa4750ByLoai("") + (pTinh.Checked ? " AND matinh = :matinh" : "");
         }
 
         private static void chon(DataRow r, EditBox pVietTat, EditBox pMaXa, EditBox pNext, EditBox pDiaChi, EditBox pPhuongXa)
@@ -61,8 +61,8 @@ namespace DH.XML4750.Adapters
         /// </summary>
         public static void show_DMXa4750Reg(EditBox pVietTat, EditBox pMaXa, EditBox pNext, EditBox pDiaChi, EditBox pPhuongXa, CheckBox pTinh, string pMaTinh)
         {
-            FrmFind frm = new FrmFind(Janus.Windows.Common.VisualStyle.Standard, sqlXa(pTinh, pMaTinh) + " ORDER BY viettat", "Danh mục phường xã",
-                new string[] { "Viết tắt", "Mã xã", "Tên xã", "Tên huyện", "Tên tỉnh" }, ClsConnection.conn);
+            FrmFind frm = new FrmFind(Janus.Windows.Common.VisualStyle.Standard, sqlXa(pTinh) + " ORDER BY viettat", "Danh mục phường xã",
+                new string[] { "Viết tắt", "Mã xã", "Tên xã", "Tên huyện", "Tên tỉnh" }, ClsConnection.conn, new NpgsqlParameter("matinh", pMaTinh ?? ""));
             frm.AddRowCondition("viettat", "Viết tắt");
             frm.AddRowCondition("tenxa", "Tên xã");
             frm.AddRowCondition("tentinh", "Tên tỉnh");
@@ -80,8 +80,9 @@ namespace DH.XML4750.Adapters
         public static void txtVietTat_Leave(EditBox pVietTat, EditBox pMaXa, EditBox pNext, EditBox pDiaChi, EditBox pPhuongXa, CheckBox pTinh, string pMaTinh)
         {
             string[] s = pVietTat.Text.Split(':');
-            NpgsqlCommand cmd = new NpgsqlCommand(sqlXa(pTinh, pMaTinh) + (s.Length == 3 ? " AND maxa = :ma" : " AND viettat = :ma"), ClsConnection.conn);
+            NpgsqlCommand cmd = new NpgsqlCommand(sqlXa(pTinh) + (s.Length == 3 ? " AND maxa = :ma" : " AND viettat = :ma"), ClsConnection.conn);
             cmd.Parameters.AddWithValue("ma", s.Last().Trim());
+            cmd.Parameters.AddWithValue("matinh", pMaTinh ?? "");
             DataTable dt = new DataTable();
             new NpgsqlDataAdapter(cmd).Fill(dt);
             if (dt.Rows.Count == 1)

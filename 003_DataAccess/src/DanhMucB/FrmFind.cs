@@ -15,13 +15,15 @@ namespace DanhMucB
         private readonly DataTable dt = new DataTable();
         private readonly FlowLayoutPanel palTim = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
 
-        public FrmFind(Janus.Windows.Common.VisualStyle pStyle, string pSql, string pCaption, string[] pHeader, NpgsqlConnection pConn)
+        public FrmFind(Janus.Windows.Common.VisualStyle pStyle, string pSql, string pCaption, string[] pHeader, NpgsqlConnection pConn, params NpgsqlParameter[] pParams)
         {
             Text = pCaption;
             Size = new Size(700, 500);
             StartPosition = FormStartPosition.CenterParent;
             KeyPreview = true;
-            new NpgsqlDataAdapter(pSql, pConn).Fill(dt);
+            NpgsqlDataAdapter da = new NpgsqlDataAdapter(pSql, pConn);
+            da.SelectCommand.Parameters.AddRange(pParams);
+            da.Fill(dt);
             dgDanhMuc.Dock = DockStyle.Fill;
             dgDanhMuc.ColumnAutoResize = true;
             dgDanhMuc.AllowEdit = InheritableBoolean.False;

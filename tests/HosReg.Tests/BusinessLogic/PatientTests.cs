@@ -8,7 +8,7 @@ using Xunit;
 namespace HosReg.Tests.BusinessLogic
 {
     /// <summary>
-    /// Job 1, the patient register: RegDmBenhNhan, RegSoBN, RegDmFinger, RegDinhKem. Codes start with "PT".
+    /// The patient register: RegDmBenhNhan, RegSoBN, RegDmFinger, RegDinhKem. Codes start with "PT".
     /// </summary>
     public class PatientTests
     {
@@ -67,6 +67,10 @@ namespace HosReg.Tests.BusinessLogic
             Assert.Equal(5m, Convert.ToDecimal(Db.Value("select sott from current.psdangky where mabn = :p0 and makb = 'PTKB01'", mabn)));
             Assert.Equal(5m, Convert.ToDecimal(Db.Value("select sott from current.khambenh where mabn = :p0 and makb = 'PTKB01'", mabn)));
             Assert.Equal(5m, Convert.ToDecimal(Db.Value("select succhua from current.dmphong where maphong = 'PTP1'")));
+            // The room board counts the new registration as registered and waiting.
+            Db.Exec("update current.dmphong set noingoai = 0, xoa = 0 where maphong = 'PTP1'");
+            DataRow board = new RegDmPhong().GetBNPhong(DateTime.Today).Select("maphong = 'PTP1'")[0];
+            Assert.Equal("1|1", board["dangky"] + "|" + board["dangcho"]);
 
             DataTable dt = reg.GetTTBenhNhan(mabn);
             Assert.Single(dt.Rows);
@@ -107,7 +111,7 @@ namespace HosReg.Tests.BusinessLogic
 
             DataTable byName = reg.FilterDSBenhNhan("hoten", "PHAM QUOC filt", false);
             Assert.Single(byName.Rows); // PTF2 is taken in, PTF3 has ttbenhnhan 2
-            Assert.Equal("PTF1", byName.Rows[0]["mabn"]);
+            Assert.Equal("PTF1|Pham Quoc Filterten", byName.Rows[0]["mabn"] + "|" + byName.Rows[0]["hoten"]);
             Assert.Empty(reg.FilterDSBenhNhan("hoten", "Pham filt", false).Rows); // holot must match whole
             DataTable byCode = reg.FilterDSBenhNhan("mabn", "ptf", true);
             Assert.Single(byCode.Rows);

@@ -8,7 +8,7 @@ using Xunit;
 namespace HosReg.Tests.BusinessLogic
 {
     /// <summary>
-    /// Job 2, visit registration: RegPsDangKy, RegSoKB, RegCapSoCT, and the visit part of RegDmBenhNhan. Codes start with "VS".
+    /// Visit registration: RegPsDangKy, RegSoKB, RegCapSoCT, and the visit part of RegDmBenhNhan. Codes start with "VS".
     /// </summary>
     public class VisitTests
     {
@@ -47,6 +47,7 @@ namespace HosReg.Tests.BusinessLogic
 
             Assert.Equal("Nguyen Van", Db.Value("select holot from current.dmbenhnhan where mabn = 'VS1'")); // existing patient updated
             Assert.Equal("GD4797900000001", Db.Value("select mathe from current.dmthebhyt where mabn = 'VS1'"));
+            Assert.True(new RegDmTheBHYT { thebhyt = new DmTheBHYT { Mabn = "VS9", Mathe = "GD4797900000001" } }.ktExistBHYT()); // the card is taken
             Assert.True(ps.KTTrungMaKb("0vskb01"));
             Assert.True(ps.KTTrungMaBn("vs1"));
             Assert.Equal(ngay.Date, ((DateTime)ps.GetNgayDk("VS1", makb)).Date);

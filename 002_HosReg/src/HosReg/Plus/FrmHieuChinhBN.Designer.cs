@@ -315,6 +315,8 @@ namespace HosReg.Plus
             this.txtMaNoiGT.KeyDown += txtMaNoiGT_KeyDown;
             this.txtMaNoiGT.Leave += txtMaNoiGT_Leave;
             this.txtMaNoiGT.TextChanged += txtMaNoiGT_TextChanged;
+            this.txtMaBvDieuTriLao.KeyDown += txtMaBvDieuTriLao_KeyDown;
+            this.txtMaBvDieuTriLao.Leave += txtMaBvDieuTriLao_Leave;
             this.chkCapCuu.CheckedChanged += chkCapCuu_CheckedChanged;
             this.txtTinhTrang.TextChanged += txtTinhTrang_TextChanged;
             this.txtMaDT.KeyDown += txtMaDT_KeyDown;
