@@ -469,12 +469,12 @@ namespace BusinessLogic
         /// The KSK summary methods return a DataSet that may hold several tables, unlike the
         /// single-table reports.
         /// </summary>
-        public DataSet GetTongHopKSK_CyraTix(string pMadvhd, string pMaclsLoaiTru)
+        public DataSet GetTongHopKSK_HoaHoa(string pMadvhd, string pMaclsLoaiTru)
         {
             return objBenhNhanAdapter.GetTongHopKSK_CyraTix(pMadvhd, pMaclsLoaiTru);
         }
 
-        public DataSet GetTongHopKSK_ObvoLio(string pMadvhd, string pMaclsLoaiTru)
+        public DataSet GetTongHopKSK_PhuSanCT(string pMadvhd, string pMaclsLoaiTru)
         {
             return objBenhNhanAdapter.GetTongHopKSK_ObvoLio(pMadvhd, pMaclsLoaiTru);
         }

@@ -129,7 +129,7 @@ namespace DataAccess.Adapters
                 arrType = new NpgsqlTypes.NpgsqlDbType[] { NpgsqlTypes.NpgsqlDbType.Varchar, NpgsqlTypes.NpgsqlDbType.Varchar };
                 // manv is both the key of the update and one of the written fields, so only
                 // matkhau actually changes.
-                PgUpdate(ClsTableName.tbl_dmnhanvien, new string[] { "manv"}, arrField, arrType, new object[] { dmnhanvien.Manv, dmnhanvien.Matkhau }, trans);
+                PgUpdate("dmnhanvien", new string[] { "manv"}, arrField, arrType, new object[] { dmnhanvien.Manv, dmnhanvien.Matkhau }, trans);
 
                 trans.Commit();
                 resval = true;

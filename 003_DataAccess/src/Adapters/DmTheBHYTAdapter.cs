@@ -234,7 +234,7 @@ namespace DataAccess.Adapters
 
                 //Assign Value
                 thebhyt = (DmTheBHYT)entity;
-                this.TableName = ClsTableName.tbl_dmthebhyt;
+                this.TableName = "dmthebhyt";
                 // This list has ten fields and the type list below has nine entries, and the two
                 // are paired by position in PgInsert.
                 this.arrField = new string[]{"mathe","ngaybd","ngaykt","mabvdk","mabvkb","macc", 
@@ -278,7 +278,7 @@ namespace DataAccess.Adapters
 
                 //Assign Value
                 thebhyt = (DmTheBHYT)entity;
-                this.TableName = ClsTableName.tbl_dmthebhyt;
+                this.TableName = "dmthebhyt";
                 this.arrField = new string[]{"mathe","ngaybd","ngaykt","mabvdk","mabvkb","macc", 
                     "mabn","ngaycuoi","songay", "namkt"};
 
@@ -320,7 +320,7 @@ namespace DataAccess.Adapters
 
                 thebhyt = (DmTheBHYT)entity;
                 //Command
-                this.TableName = ClsTableName.tbl_dmthebhyt;
+                this.TableName = "dmthebhyt";
                 //Action
                 this.PgDelete(TableName,"mathe",thebhyt.Mathe,trans);
 

@@ -251,6 +251,11 @@ namespace HosReg.Plus
         }
         private void txtVietTat_TextChanged(object sender, EventArgs e)
         {
+            n();
+        }
+        // An emptied abbreviation drops the commune it had chosen.
+        private void n()
+        {
             if (txtVietTat.Text.Trim() == "") txtMaXa.Text = "";
         }
         #endregion
