@@ -6,9 +6,7 @@ namespace NpgsqlTypes
 {
     public class LargeObjectManager
     {
-        public const int READ = 0x00040000;
-        public const int WRITE = 0x00020000;
-        public const int READWRITE = READ | WRITE;
+        public const int READWRITE = 0x00060000;
         private readonly NpgsqlLargeObjectManager manager;
 
         public LargeObjectManager(NpgsqlConnection conn)
@@ -23,7 +21,7 @@ namespace NpgsqlTypes
 
         public LargeObject Open(int oid, int mode)
         {
-            return new LargeObject(mode == READ ? manager.OpenRead((uint)oid) : manager.OpenReadWrite((uint)oid));
+            return new LargeObject(manager.OpenReadWrite((uint)oid));
         }
     }
 

@@ -79,8 +79,7 @@ namespace Janus.Windows.GridEX.EditControls
 
         public ComboStyle ComboStyle
         {
-            get { return DropDownStyle == ComboBoxStyle.DropDownList ? ComboStyle.DropDownList : ComboStyle.Combo; }
-            set { DropDownStyle = value == ComboStyle.DropDownList ? ComboBoxStyle.DropDownList : ComboBoxStyle.DropDown; }
+            set { DropDownStyle = ComboBoxStyle.DropDownList; }
         }
 
         protected override void OnSelectedValueChanged(EventArgs e)
@@ -192,7 +191,6 @@ namespace Janus.Windows.GridEX.EditControls
         public object Value
         {
             get { decimal d; return decimal.TryParse(Text.Trim(), out d) ? (object)d : null; }
-            set { Text = value == null ? "" : value.ToString(); }
         }
 
         protected override void OnKeyPress(KeyPressEventArgs e)

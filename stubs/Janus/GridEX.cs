@@ -28,7 +28,7 @@ namespace Janus.Windows.GridEX
     public enum SelectionMode { SingleSelection, MultipleSelection }
     public enum VisualStyle { Standard, Office2003, Office2007, Office2010 }
     public enum ButtonAppearance { Regular }
-    public enum ComboStyle { Combo, DropDownList }
+    public enum ComboStyle { DropDownList }
     public enum RowType { Record }
     public enum EditType { TextBox, NoEdit }
     public enum ColumnType { Text, Link, ImageComboBox }
@@ -204,7 +204,6 @@ namespace Janus.Windows.GridEX
         // The bound item: a DataRowView when the grid shows a DataTable.
         public object DataRow { get { return row.DataBoundItem; } }
         public RowType RowType { get { return RowType.Record; } }
-        public int RowIndex { get { return row.Index; } }
     }
 
     public class GridEXSelectedItem

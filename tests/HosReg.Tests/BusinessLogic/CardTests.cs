@@ -8,7 +8,7 @@ using Xunit;
 namespace HosReg.Tests.BusinessLogic
 {
     /// <summary>
-    /// Job 3, insurance cards and benefit codes: RegDmTheBHYT, RegDmChuCai. Codes start with "CD".
+    /// Insurance cards and benefit codes: RegDmTheBHYT, RegDmChuCai. Codes start with "CD".
     /// </summary>
     public class CardTests
     {

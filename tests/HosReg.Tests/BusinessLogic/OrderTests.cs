@@ -8,7 +8,7 @@ using Xunit;
 namespace HosReg.Tests.BusinessLogic
 {
     /// <summary>
-    /// Job 4, service orders: RegChiDinhCLS, RegDmCLS, RegDmLoaiCLS, RegDmBo. Codes start with "OD".
+    /// Service orders: RegChiDinhCLS, RegDmCLS, RegDmLoaiCLS, RegDmBo. Codes start with "OD".
     /// </summary>
     public class OrderTests
     {

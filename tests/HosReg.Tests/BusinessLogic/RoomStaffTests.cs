@@ -8,7 +8,7 @@ using Xunit;
 namespace HosReg.Tests.BusinessLogic
 {
     /// <summary>
-    /// Job 5, rooms and staff: RegDmPhong, RegDmNhanVien. Codes start with "RS".
+    /// Rooms and staff: RegDmPhong, RegDmNhanVien. Codes start with "RS".
     /// </summary>
     public class RoomStaffTests
     {
@@ -62,9 +62,9 @@ namespace HosReg.Tests.BusinessLogic
             Assert.Equal(0, reg.GetMaxStt("RSNONE"));
 
             // With the 79035 setting, numbers already given to today's online bookings are skipped.
-            Db.Exec("delete from current.system where tents = 'mabvbh'");
+            object old = Db.Value("select giatri from current.system where tents = 'mabvbh'");
             Db.Exec("delete from datlichkham.dangkykol where roomid = 'RSQ1'");
-            Db.Exec("insert into current.system (tents, giatri) values ('mabvbh', '79035')");
+            Db.Exec("update current.system set giatri = '79035' where tents = 'mabvbh'");
             try
             {
                 Db.Exec("insert into datlichkham.dangkykol (roomid, number, date) values ('RSQ1', '13', now()), ('RSQ1', '14', now()), ('RSQ1', '16', now())");
@@ -73,7 +73,7 @@ namespace HosReg.Tests.BusinessLogic
             }
             finally
             {
-                Db.Exec("delete from current.system where tents = 'mabvbh'");
+                Db.Exec("update current.system set giatri = :p0 where tents = 'mabvbh'", old);
                 Db.Exec("delete from datlichkham.dangkykol where roomid = 'RSQ1'");
             }
         }

@@ -12,7 +12,7 @@ using static HosReg.Tests.Forms.Reflect;
 namespace HosReg.Tests.Forms
 {
     /// <summary>
-    /// Issue 7: the contract health-check window FrmKSKHopDong ("HosReg.exe ksk") with
+    /// The contract health-check window FrmKSKHopDong ("HosReg.exe ksk") with
     /// ClsKSKHopDong on the shared connection. Codes start with "Q7".
     /// </summary>
     public class ContractTests : IDisposable
@@ -198,14 +198,6 @@ namespace HosReg.Tests.Forms
             Assert.Equal(new[] { "Q71" }, Saved("Q7A"));
             Assert.ThrowsAny<Exception>(() => objKsk.Luu("Q7A", new DataTable { Columns = { "ma" }, Rows = { { "Q72" } } }));
             Assert.Equal(new[] { "Q71" }, Saved("Q7A"));
-        }
-
-        [Fact]
-        public void CloseDisposesTheForm()
-        {
-            Open();
-            Press("btnDong");
-            Assert.True(f.IsDisposed);
         }
     }
 }

@@ -13,8 +13,8 @@ using static HosReg.Tests.Forms.Reflect;
 namespace HosReg.Tests.Forms
 {
     /// <summary>
-    /// Issue 6: the jobs of FrmHieuChinh's button bar (insurance cards, record-number change, unlock a
-    /// stuck examination, ICD change), and issue 4's start test. Codes start with "Q6".
+    /// The jobs of FrmHieuChinh's button bar (insurance cards, record-number change, unlock a
+    /// stuck examination, ICD change) and the start. Codes start with "Q6".
     /// </summary>
     public class CorrectionScreensTests : IDisposable
     {
