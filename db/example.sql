@@ -1,5 +1,5 @@
 -- Example rows for trying HosReg: the settings the start reads, this month's statistics period,
--- a few catalogue rows, two health-check contracts with three staff and three patients registered today (one of them left "in examination",
+-- a few catalogue rows, two exam rooms, two health-check contracts, three staff (none assigned to a contract) and three patients registered today (one of them left "in examination",
 -- one with diagnosis J00). Load after db/create.sh:  psql -h 127.0.0.1 -U postgres -d hosreg -f db/example.sql
 SET search_path = current, public;
 
@@ -24,6 +24,8 @@ INSERT INTO dmdoituong (madt, tendt, bhyt, cothe, xoa) VALUES ('01', 'Bảo hi�
 INSERT INTO dmchucai (macc, maql, moi, ptthu, ptngansach, vanchuyen, sotltt_ktc, madt) VALUES ('DN', '4', 1, 80, 0, '0', '0', '01'), ('HT', '3', 1, 95, 0, '0', '0', '01');
 INSERT INTO dmdonvihd (madvhd, tendvhd, khoa) VALUES ('HD01', 'Công ty thử', false), ('HD02', 'Công ty khám sức khỏe', false);
 INSERT INTO dmdonvi (madv, tendv) VALUES ('KB', 'Khoa khám bệnh');
+INSERT INTO dmphong (maphong, tenphong, madv, noingoai, xoa, succhua, sophong) VALUES ('101', 'Phòng khám 101', 'KB', 0, 0, 3, '101'),
+    ('P01', 'Phòng khám P01', 'KB', 0, 0, 0, 'P01');
 INSERT INTO dmnhanvien (manv, holot, ten, taikhoan, trangthai, madv) VALUES ('NV01', 'Phạm Thị', 'Hoa', 'hoa', 1, 'KB'),
     ('NV02', 'Đỗ Văn', 'Long', 'long', 1, 'KB'), ('NV03', 'Vũ Minh', 'Tâm', 'tam', 1, 'KB');
 INSERT INTO dmicd (maicd, tenviet, xoa) VALUES ('J00', 'Viêm mũi họng cấp', 0), ('J06', 'Nhiễm trùng hô hấp trên cấp', 0);
