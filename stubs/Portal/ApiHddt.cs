@@ -1,6 +1,6 @@
 // Stands in for the e-invoice (hóa đơn điện tử) service call OTH.Adapter.HosFees.ApiHddt.SET_HDDT_THAYTHE,
 // which tells the e-invoice provider that a patient's invoice is to be replaced. The provider's address is
-// the setting "hddt.url" (see PortalClient); with no address set there is no provider to tell.
+// the setting "hddt.url" (see PortalClient); with no address set the provider is not reached and nothing is told.
 using System.Collections.Specialized;
 using OTH.Portal;
 
@@ -10,7 +10,6 @@ namespace OTH.Adapter.HosFees
     {
         public static void SET_HDDT_THAYTHE(string pMaHd, string pMabn, string pSoId, bool pThayThe)
         {
-            if (PortalClient.Address("hddt.url") == "") return;
             NameValueCollection fields = new NameValueCollection();
             fields.Add("mahd", pMaHd);
             fields.Add("mabn", pMabn);

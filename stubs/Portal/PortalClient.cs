@@ -16,7 +16,7 @@ namespace OTH.Portal
     internal static class PortalClient
     {
         // <appSettings><add key="..." value="..."/> of the running program's .config file ("" when unset).
-        public static string Address(string pSetting)
+        private static string Address(string pSetting)
         {
             string file = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
             if (!File.Exists(file)) return "";
@@ -27,7 +27,8 @@ namespace OTH.Portal
         public static Dictionary<string, string> Post(string pSetting, NameValueCollection pFields)
         {
             Dictionary<string, string> answer = new Dictionary<string, string>();
-            if (Address(pSetting) == "")
+            string address = Address(pSetting);
+            if (address == "")
             {
                 answer["maKetQua"] = "-1";
                 answer["maKetQua_dg"] = "Không kết nối được cổng: chưa đặt địa chỉ " + pSetting;
@@ -35,7 +36,7 @@ namespace OTH.Portal
             }
             using (WebClient client = new WebClient())
             {
-                string text = Encoding.UTF8.GetString(client.UploadValues(Address(pSetting), pFields));
+                string text = Encoding.UTF8.GetString(client.UploadValues(address, pFields));
                 foreach (string line in text.Split('\n'))
                 {
                     int i = line.IndexOf('=');

@@ -155,11 +155,12 @@ namespace HosReg.Tests.Forms
         {
             string[] names = { "txtBH", "txtHoLot", "txtTen", "ccboNgaySinh", "txtMaDT", "txtMaBVDK", "ccboNgayBD", "ccboNgayKT" };
             FrmHieuChinhBN f = OpenAndEdit();
-            string before = string.Join("|", names.Select(b => ((Control)F(f, b)).Text)) + "|" + ((Janus.Windows.GridEX.EditControls.MultiColumnCombo)F(f, "mcboGioiTinh")).Value;
+            Func<string> shown = () => string.Join("|", names.Select(b => ((Control)F(f, b)).Text)) + "|" + ((Janus.Windows.GridEX.EditControls.MultiColumnCombo)F(f, "mcboGioiTinh")).Value;
+            string before = shown();
             Text(f, "txtBHXH", "Q54797900000009|079|TRẦN VĂN BẢY|15031990");
             Invoke(f, "txtBHXH_ButtonClick", null, EventArgs.Empty);
             Assert.StartsWith("-1-", boxes.Last());
-            Assert.Equal(before, string.Join("|", names.Select(b => ((Control)F(f, b)).Text)) + "|" + ((Janus.Windows.GridEX.EditControls.MultiColumnCombo)F(f, "mcboGioiTinh")).Value);
+            Assert.Equal(before, shown());
         }
 
         [Fact]
