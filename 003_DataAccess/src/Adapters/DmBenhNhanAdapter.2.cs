@@ -227,7 +227,7 @@ namespace DataAccess.Adapters
                     s += GetWhereNgayKham(ref pNgay, "a.ngaykham");
                     s += " UNION ALL ";
                     s += "    select a.hisid as msbn,  a.roomid as maphong, '' as tenphong, '' as manv, '' as hotennv, a.timeslot as slotgio_tuden, a.number as id,";
-                    s += "           (b.holot || '' || b.ten) as hoten, b.holot, b.ten, b.cmnd, b.diachi, b.ngaysinh::date , b.dienthoai as sdt, b.email, b.gioitinh, b.maxa, (case when b.gioitinh = 1 then 'Nam' else 'Nữ' end) as gt,";
+                    s += "           (b.holot || ' ' || b.ten) as hoten, b.holot, b.ten, b.cmnd, b.diachi, b.ngaysinh::date , b.dienthoai as sdt, b.email, b.gioitinh, b.maxa, (case when b.gioitinh = 1 then 'Nam' else 'Nữ' end) as gt,";
                     s += "           a.orderid as maluotkham, a.patienttype as madt, a.hiqrcode as mathe,  ";
                     s += "           2 as nhacc,  ";
                     s += GetThoiGianDatLich("a", false);
@@ -240,7 +240,7 @@ namespace DataAccess.Adapters
                 else if (mabv == "92013")
                 {
                     s += "    select a.hisid as msbn,  a.roomid as maphong, '' as tenphong, '' as manv, '' as hotennv, a.timeslot as slotgio_tuden, ";
-                    s += "           a.number as id, (b.holot || '' || b.ten) as hoten, b.holot, b.ten, b.cmnd, b.diachi, b.ngaysinh, b.dienthoai as sdt, ";
+                    s += "           a.number as id, (b.holot || ' ' || b.ten) as hoten, b.holot, b.ten, b.cmnd, b.diachi, b.ngaysinh, b.dienthoai as sdt, ";
                     s += "           b.email, b.gioitinh, b.maxa, (case when b.gioitinh = 1 then 'Nam' else 'Nữ' end) as gt, a.orderid as maluotkham, ";
                     s += "           a.patienttype as madt, a.hiqrcode as mathe, a.hospitalid, a.expireddate, a.startdate, a.fiveyeardate, 2 as nhacc, ";
                     s += GetThoiGianDatLich("a", true);
@@ -273,7 +273,7 @@ namespace DataAccess.Adapters
                 else if (pNhaCC == 1)
                 {
                     s += "    select a.hisid as msbn,  a.roomid as maphong, '' as tenphong, '' as manv, '' as hotennv, a.timeslot as slotgio_tuden, a.number as id,";
-                    s += "           (b.holot || '' || b.ten) as hoten, b.holot, b.ten, b.cmnd, b.diachi, b.ngaysinh, b.dienthoai as sdt, b.email, b.gioitinh, b.maxa, (case when b.gioitinh = 1 then 'Nam' else 'Nữ' end) as gt,";
+                    s += "           (b.holot || ' ' || b.ten) as hoten, b.holot, b.ten, b.cmnd, b.diachi, b.ngaysinh, b.dienthoai as sdt, b.email, b.gioitinh, b.maxa, (case when b.gioitinh = 1 then 'Nam' else 'Nữ' end) as gt,";
                     s += "           a.orderid as maluotkham, a.patienttype as madt, a.hiqrcode as mathe,  ";
                     s += "           1 as nhacc,  ";
                     s += GetThoiGianDatLich("a", true);
@@ -287,7 +287,7 @@ namespace DataAccess.Adapters
                 else if (pNhaCC == 2) // Tiếp nhận all
                 {
                     s += "    select a.hisid as msbn,  a.roomid as maphong, '' as tenphong, '' as manv, '' as hotennv, a.timeslot as slotgio_tuden, a.number as id,";
-                    s += "           (b.holot || '' || b.ten) as hoten, b.holot, b.ten, b.cmnd, b.diachi, b.ngaysinh, b.dienthoai as sdt, b.email, COALESCE(b.gioitinh, 0) as gioitinh, b.maxa, (case when b.gioitinh = 1 then 'Nam' else 'Nữ' end) as gt,";
+                    s += "           (b.holot || ' ' || b.ten) as hoten, b.holot, b.ten, b.cmnd, b.diachi, b.ngaysinh, b.dienthoai as sdt, b.email, COALESCE(b.gioitinh, 0) as gioitinh, b.maxa, (case when b.gioitinh = 1 then 'Nam' else 'Nữ' end) as gt,";
                     s += "           a.orderid as maluotkham, a.patienttype as madt,dt.tendt , a.hiqrcode as mathe, a.hospitalid, a.expireddate, a.mgnthisid,COALESCE(a.dadangky, 0) as dadangky, ";
                     s += "           2 as nhacc, ";
                     s += GetThoiGianDatLich("a", true);

@@ -615,8 +615,8 @@ namespace DataAccess.Adapters
                     "     INNER JOIN " + ClsTableName.tbl_dmbenhnhan + "  as BN ON PS.mabn= BN.mabn " +
                     "     WHERE KB.dakham > 0  " +
                         dk +
-                    "     and (((KB.thangkt::int)=:thangkt and KB.namkt=:namkttruoc ) " +
-                    "     or ((KB.thangkt::int)=:thanght and KB.namkt =:namkt)) " +
+                    "     and (((KB.thangkt::int)=:thangkt::int and KB.namkt=:namkttruoc ) " +
+                    "     or ((KB.thangkt::int)=:thanght::int and KB.namkt =:namkt)) " +
                     "     ORDER BY PS.ngaydk DESC";
                 }
                 else
@@ -633,14 +633,14 @@ namespace DataAccess.Adapters
                         "    ON KB.mabn= BN.mabn " +
                         "     WHERE dakham > 0 " +
                             dk +
-                        "     AND (((KB.thangkt::int) >=:thangkt and (KB.namkt =:namkttruoc)) " +
-                        "      OR  ((KB.namkt::int) >:namkttruoc))  " +
+                        "     AND (((KB.thangkt::int) >=:thangkt::int and (KB.namkt =:namkttruoc)) " +
+                        "      OR  ((KB.namkt::int) >:namkttruoc::int))  " +
                         "     ORDER BY PS.ngaydk DESC ";
                 }
 
                 cmd = new NpgsqlCommand(sql, bsConn);
                 // These parameters carry no NpgsqlDbType, so Npgsql sends them as the CLR type of
-                // each value (text here). The SQL casts handle the int comparisons.
+                // each value (text here); the SQL casts them to int where they meet an int.
                 cmd.Parameters.Add(new NpgsqlParameter("mabn", pMabn));
                 // Cast to object so a null card is bound as "" and never as a null parameter
                 // value.

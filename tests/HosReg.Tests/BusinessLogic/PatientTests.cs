@@ -121,6 +121,19 @@ namespace HosReg.Tests.BusinessLogic
         }
 
         [Fact]
+        public void OnlineBookings_ListTheDaysUnregisteredBookingWithTheSpacedName()
+        {
+            Clear("PTW1");
+            Db.Exec("delete from datlichkham.dangkykol where hisid = 'PTW1'");
+            Db.Exec("insert into current.dmbenhnhan (mabn, holot, ten, ttbenhnhan) values ('PTW1', 'Vo Thi', 'Lan', 0)");
+            Db.Exec("insert into datlichkham.dangkykol (hisid, number, orderid, timeslot, date) values ('PTW1', 1, 'PTOW1', '08:00', :p0)", DateTime.Today.AddHours(8));
+
+            DataRow[] rows = new RegDmBenhNhan().GetBenhNhanWeb(DateTime.Today, 1).Select("msbn = 'PTW1'");
+            Assert.Single(rows);
+            Assert.Equal("Vo Thi Lan|PTOW1", rows[0]["hoten"] + "|" + rows[0]["maluotkham"]);
+        }
+
+        [Fact]
         public void UpdateAndCancel_RewritePatientAndVisit_FreeUnusedNumbers()
         {
             Clear("PTU1"); Clear("PTU9");

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Data;
+using System.Linq;
 using BusinessLogic;
 using DataAccess.Entities;
 using Xunit;
@@ -190,6 +191,24 @@ namespace HosReg.Tests.BusinessLogic
             Assert.True(ps.UpdateDiaChi("VS3", "26734", "12 Tran Hung Dao"));
             Assert.Equal("26734", Db.Value("select maxa from current.dmbenhnhan where mabn = 'VS3'"));
             Assert.False(ps.UpdateDiaChi("VSNONE", "1", "x"));
+        }
+
+        [Fact]
+        public void History_ListsExaminedVisitsOfTheMonths_InBothForms()
+        {
+            PatientTests.Clear("VSH1");
+            DateTime ngay = DateTime.Today, truoc = ngay.AddMonths(-1);
+            Db.Exec("insert into current.dmbenhnhan (mabn, holot, ten, ngaysinh, gioitinh, ttbenhnhan) values ('VSH1', 'Ly', 'Hist', '1960-01-01', 1, 0)");
+            Db.Exec("insert into current.psdangky (mabn, makb, ngaydk) values ('VSH1', 'VSHKB1', :p0), ('VSH1', 'VSHKB2', :p0)", ngay);
+            Db.Exec("insert into current.khambenh (mabn, makb, dakham, thangkt, namkt) values ('VSH1', 'VSHKB1', 1, :p0, :p1), ('VSH1', 'VSHKB2', 0, :p0, :p1)",
+                ngay.Month.ToString("00"), ngay.Year.ToString());
+            RegPsDangKy ps = new RegPsDangKy();
+
+            foreach (bool tk in new[] { false, true })
+            {
+                DataTable dt = ps.GetLichSuBenh("VSH1", truoc.Month.ToString(), truoc.Year.ToString(), ngay.Month.ToString(), ngay.Year.ToString(), "", tk);
+                Assert.Equal("VSHKB1|Ly Hist", string.Join(",", dt.Select().Select(r => r["makb"] + "|" + r["hoten"])));
+            }
         }
     }
 }
