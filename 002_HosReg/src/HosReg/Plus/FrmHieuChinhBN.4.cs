@@ -238,7 +238,7 @@ namespace HosReg.Plus
                             hshBenhVienTT = this.objBenhNhan.GetBenhVienTT(this.txtMaNoiGT.Text.Trim());
                             if (hshBenhVienTT != null)
                             {
-                                this.iTuyenCMKT = Convert.ToInt32(hshBenhVienTT["tuyencmkt"]?.ToString() ?? "");
+                                this.iTuyenCMKT = Convert.ToInt32("0" + (hshBenhVienTT["tuyencmkt"]?.ToString() ?? ""));
                             }
                             // iTuyenCMKT keeps its earlier value when no facility record is found.
                             if (this.iTuyenCMKT == 0)
