@@ -222,5 +222,18 @@ namespace HosReg.Tests.Forms
             Assert.Equal("Q5T", Db.Value("select madt from current.psdangky where makb = 'Q5K1'"));
             Assert.Equal("1:Q5B:30000|0:Q5T:50000", Db.Value("select string_agg(xoa || ':' || madt || ':' || dongia, '|' order by xoa desc) from current.chidinhcls where makb = 'Q5K1'"));
         }
+
+        [Fact]
+        public void CategoryChange_AfterForm01IsPrinted_IsRefused()
+        {
+            Db.Exec("update current.psdangky set dain = 1 where makb = 'Q5K1'");
+            FrmHieuChinhBN f = OpenAndEdit();
+            Text(f, "txtMaDT", "Q5T");
+            Invoke(f, "txtMaDT_Leave", null, EventArgs.Empty);
+            Press(f, "btnLuu");
+            Assert.False(f.bKetThuc);
+            Assert.Contains("Bệnh nhân đã in phiếu 01. Không thể thay đổi đối tượng !.", boxes);
+            Assert.Equal("Q5B", Db.Value("select madt from current.psdangky where makb = 'Q5K1'"));
+        }
     }
 }

@@ -169,11 +169,11 @@ namespace HosReg.Plus
                                 cboDTDenNgay.Focus();
                                 return;
                             }
-                            // This only informs the user and does not stop the save, even after
-                            // form 01 was printed.
+                            // Once form 01 is printed, a changed patient type stops the save.
                             if (sMaDt != txtMaDT.Text && Convert.ToString(dgBenhNhan.GetValue("dain"))=="1")
                             {
                                 LibraryApp.MsgBoxAdv.Information("Bệnh nhân đã in phiếu 01. Không thể thay đổi đối tượng !.");
+                                return;
                             }
                             // "ktsinhhieu.customize" lists required vital signs by keyword, and
                             // the checks run only when iBHYT is 1 or 2; an empty value skips them
