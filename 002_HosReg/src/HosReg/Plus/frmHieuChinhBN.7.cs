@@ -281,9 +281,10 @@ namespace HosReg.Plus
                             {
                                 // Four-digit values are treated as a birth year rather than an
                                 // age: e.g. 1985 keeps the current month and day of the date box
-                                // and sets the year to 1985, then tinhTuoi recomputes the age and
+                                // and sets the year to 1985 (a day missing from that month in
+                                // 1985 falls back to 1), then tinhTuoi recomputes the age and
                                 // unit from that date.
-                                ccboNgaySinh.Value = new DateTime(numTuoi.Value, (ccboNgaySinh.Value.Month != 1) ? ccboNgaySinh.Value.Month : 1, (ccboNgaySinh.Value.Day != 1) ? ccboNgaySinh.Value.Day : 1);
+                                ccboNgaySinh.Value = new DateTime(numTuoi.Value, (ccboNgaySinh.Value.Month != 1) ? ccboNgaySinh.Value.Month : 1, (ccboNgaySinh.Value.Day != 1 && ccboNgaySinh.Value.Day <= DateTime.DaysInMonth(numTuoi.Value, ccboNgaySinh.Value.Month)) ? ccboNgaySinh.Value.Day : 1);
                                 tinhTuoi();
                             }
                             else
@@ -295,10 +296,9 @@ namespace HosReg.Plus
                                     if (numTuoi.Value < 6)
                                     {
                                         int iThang = numTuoi.Value * 12;
-                                        // AddMonths returns a new DateTime and the result is not
-                                        // assigned, so this line leaves ccboNgaySinh unchanged;
-                                        // only numTuoi and the unit change in this branch.
-                                        ccboNgaySinh.Value.AddMonths(-iThang);
+                                        // The birth date is set iThang months back from dNgay,
+                                        // as the month branch counts back from dNgay.
+                                        ccboNgaySinh.Value = dNgay.AddMonths(-iThang);
                                         numTuoi.Value = iThang;
                                         mcboDvtuoi.Value = 2;  
                                     }
@@ -311,9 +311,10 @@ namespace HosReg.Plus
                                         ccboNgaySinh.IsNullDate = false;
                                         // Only the year is derived from the age; a month or day of
                                         // 1 stays 1, any other month or day already in the box is
-                                        // kept. Example: age 30 in the current year Y with box
-                                        // 15/03 gives 15/03/(Y-30).
-                                        ccboNgaySinh.Value = new DateTime(DateTime.Today.Year - numTuoi.Value, (ccboNgaySinh.Value.Month != 1) ? ccboNgaySinh.Value.Month : 1, (ccboNgaySinh.Value.Day != 1) ? ccboNgaySinh.Value.Day : 1);
+                                        // kept, except a day missing from that month in the derived
+                                        // year, which falls back to 1. Example: age 30 in the
+                                        // current year Y with box 15/03 gives 15/03/(Y-30).
+                                        ccboNgaySinh.Value = new DateTime(DateTime.Today.Year - numTuoi.Value, (ccboNgaySinh.Value.Month != 1) ? ccboNgaySinh.Value.Month : 1, (ccboNgaySinh.Value.Day != 1 && ccboNgaySinh.Value.Day <= DateTime.DaysInMonth(DateTime.Today.Year - numTuoi.Value, ccboNgaySinh.Value.Month)) ? ccboNgaySinh.Value.Day : 1);
                                     }                                                                
                                 }
                                 else 
