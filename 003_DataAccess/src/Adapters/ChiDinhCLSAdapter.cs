@@ -424,7 +424,8 @@ namespace DataAccess.Adapters
                 // stt_led.
                 if (id == "79029" || id == "87044")
                 {
-                    DataTable dtChiDinhMoi = chidinhcls.Chidinh.Select("trangthai = 1").CopyToDataTable();
+                    DataRow[] rowsChiDinhMoi = chidinhcls.Chidinh.Select("trangthai = 1");
+                    DataTable dtChiDinhMoi = rowsChiDinhMoi.Length > 0 ? rowsChiDinhMoi.CopyToDataTable() : chidinhcls.Chidinh.Clone();
                     if (dtChiDinhMoi.Rows.Count > 0)
                     {
                         DataTable dphong = new DataTable();
@@ -477,14 +478,15 @@ namespace DataAccess.Adapters
                                         dtChiDinhMoi.AcceptChanges();
 
                                         var updphong = false;
-                                        // dphong holds one row per room, with the number decided
-                                        // for the first order seen for that room. Later orders for
-                                        // the same room in this call do not advance the room's
-                                        // stored counter.
+                                        // dphong holds one row per room. Later orders for the
+                                        // same room in this call take the next number and
+                                        // advance the room's stored counter.
                                         for (var i = 0; i < dphong.Rows.Count; i++)
                                         {
                                             if ((dphong.Rows[i]["maphong"]?.ToString() ?? "") == (htin["maphong"]?.ToString() ?? ""))
                                             {
+                                                dphong.Rows[i]["stt"] = Convert.ToInt32(dphong.Rows[i]["stt"]) + 1;
+                                                rol["stt_led"] = dphong.Rows[i]["stt"];
                                                 updphong = true;
                                                 break;
                                             }
@@ -513,6 +515,8 @@ namespace DataAccess.Adapters
                                         {
                                             if ((dphong.Rows[i]["maphong"]?.ToString() ?? "") == (htin["maphong"]?.ToString() ?? ""))
                                             {
+                                                dphong.Rows[i]["stt"] = Convert.ToInt32(dphong.Rows[i]["stt"]) + 1;
+                                                rol["stt_led"] = dphong.Rows[i]["stt"];
                                                 updphong = true;
                                                 break;
                                             }
@@ -736,8 +740,10 @@ namespace DataAccess.Adapters
             }
             catch (Exception e)
             {
+                trans.Rollback();
                 throw e;
             }
+            finally { trans.Dispose(); }
             return s;
         }
 
@@ -1147,8 +1153,10 @@ namespace DataAccess.Adapters
                 s = true;
             } catch (NpgsqlException ex)
             {
+                trans.Rollback();
                 throw ex;
             }
+            finally { trans.Dispose(); }
             return s;
         }
 

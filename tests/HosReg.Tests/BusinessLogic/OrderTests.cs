@@ -133,6 +133,43 @@ namespace HosReg.Tests.BusinessLogic
         }
 
         [Fact]
+        public void RoomQueueNumbers_NextNumberForEachNewOrderOfTheRoom_AndStoredOrdersSavedAgain()
+        {
+            Catalogue();
+            DateTime ngay = DateTime.Now;
+            Visit("OD4", "ODKB4", ngay);
+            Db.Exec("delete from current.cauhinh_phong_cls where maphong = 'ODR1'");
+            Db.Exec("delete from current.dmphong_cls where maphong = 'ODR1'");
+            Db.Exec("insert into current.cauhinh_phong_cls (macls, maphong) values ('ODXN1', 'ODR1'), ('ODXN3', 'ODR1')");
+            Db.Exec("insert into current.dmphong_cls (maphong, sophong, stt, ngay) values ('ODR1', 'P5', 5, :p0)", ngay);
+            DataTable cd = new DataTable();
+            foreach (string c in new[] { "macls", "tygia", "soluong", "dongia", "giabh", "chenhlech", "ptmiengiam", "thanhtienmg", "thanhtien", "stt", "bhyt",
+                "ktcao", "ldanh", "pttraituyen", "chiphint", "tile", "macha", "laybo", "sophong", "stt_led", "giabhdm" }) cd.Columns.Add(c, typeof(object));
+            cd.Columns.Add("trangthai", typeof(int)); cd.Columns.Add("dichvu", typeof(bool)); cd.Columns.Add("miengiam", typeof(bool));
+            foreach (string macls in new[] { "ODXN1", "ODXN3" })
+                cd.Rows.Add(macls, "0", 1, 50000, 0, 0, 0, 0, 50000, 1, null, null, null, null, null, 100, null, 0, null, null, 0, 1, false, false);
+            RegChiDinhCLS reg = new RegChiDinhCLS { chidinhcls = new ChiDinhCLS { Mabn = "OD4", Makb = "ODKB4", Madt = "01", Madv = "DV", Maphong = "ODP1", Ngaykcb = ngay,
+                Manv = "ODNV1", Taikhoan = "test", Tenmay = "may1", Thangkt = "05", Namkt = "2024", Maicd = "", Kqcdoan = "", Manoigt = "", Chidinh = cd,
+                Khambenh = new Hashtable { { "dakham", 2.0 } } } };
+            object old = Db.Value("select giatri from current.system where tents = 'mabvbh'");
+            Db.Exec("update current.system set giatri = '79029' where tents = 'mabvbh'");
+            try
+            {
+                Assert.True(reg.Insert(""));
+                Assert.Equal("P5:6|P5:7", Db.Value("select string_agg(sophong || ':' || stt_led, '|' order by macls) from current.chidinhcls where mabn = 'OD4'"));
+                Assert.Equal(7m, Convert.ToDecimal(Db.Value("select stt from current.dmphong_cls where maphong = 'ODR1'"))); // the next save goes on from 8
+
+                foreach (DataRow r in cd.Rows) r["trangthai"] = 0;  // saved again with no new order
+                Assert.True(reg.Insert(""));
+                Assert.Equal(2L, Db.Value("select count(*) from current.chidinhcls where mabn = 'OD4' and xoa = 0"));
+            }
+            finally
+            {
+                Db.Exec("update current.system set giatri = :p0 where tents = 'mabvbh'", old);
+            }
+        }
+
+        [Fact]
         public void Catalogues_ServicesTypesAndPackages()
         {
             Catalogue();
