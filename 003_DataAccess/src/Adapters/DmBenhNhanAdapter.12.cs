@@ -296,9 +296,9 @@ namespace DataAccess.Adapters
 
 
                         // In mode "0" the two result sets are merged and then summed per room and
-                        // diagnosis. UNION, not UNION ALL, removes exact duplicate rows first. If
-                        // both queries yield an identical row, such as the same room, code and
-                        // counts, it is summed only once.
+                        // diagnosis. UNION ALL keeps every row of both sides. If both queries
+                        // yield an identical row, such as the same room, code and counts, each
+                        // copy is summed.
                         if (pThongKe == "0")
 
                         {
@@ -335,7 +335,7 @@ namespace DataAccess.Adapters
 
                             // Both sides must keep the same column list and order, because the
                             // union pairs columns by position, not by name.
-                            tsql += " FROM ((" + tsql1 + ") union (" + tsql2 + ")) as a ";
+                            tsql += " FROM ((" + tsql1 + ") union all (" + tsql2 + ")) as a ";
 
                             tsql += " GROUP BY maphong, tenphong, maicd, kqcdoan";
 
@@ -599,8 +599,8 @@ namespace DataAccess.Adapters
 
 
 
-                        // Mode "0" again sums a UNION of both sides, so exact duplicate rows from
-                        // the two sides are counted once.
+                        // Mode "0" again sums a UNION ALL of both sides, so identical rows from
+                        // the two sides are each counted.
                         if (pThongKe == "0")
 
                         {
@@ -619,7 +619,7 @@ namespace DataAccess.Adapters
 
                             tsql += " sum(loai3) as loai3";
 
-                            tsql += " FROM ((" + tsql1 + ") union (" + tsql2 + ")) as a ";
+                            tsql += " FROM ((" + tsql1 + ") union all (" + tsql2 + ")) as a ";
 
                             tsql += " GROUP BY maicd, kqcdoan";
 
@@ -967,7 +967,7 @@ namespace DataAccess.Adapters
 
                             tsql += " sum(loai5nu) as loai5nu";
 
-                            tsql += " FROM ((" + tsql1 + ") union (" + tsql2 + ")) as a ";
+                            tsql += " FROM ((" + tsql1 + ") union all (" + tsql2 + ")) as a ";
 
                             tsql += " GROUP BY madv, tendv, maicd, kqcdoan";
 
@@ -1253,7 +1253,7 @@ namespace DataAccess.Adapters
 
                             tsql += " sum(loai3) as loai3";
 
-                            tsql += " FROM ((" + tsql1 + ") union (" + tsql2 + ")) as a ";
+                            tsql += " FROM ((" + tsql1 + ") union all (" + tsql2 + ")) as a ";
 
                             tsql += " GROUP BY maicd, kqcdoan";
 
@@ -1572,7 +1572,7 @@ namespace DataAccess.Adapters
 
                             tsql += " sum(loai5) as loai5";
 
-                            tsql += " FROM ((" + tsql1 + ") union (" + tsql2 + ")) as a ";
+                            tsql += " FROM ((" + tsql1 + ") union all (" + tsql2 + ")) as a ";
 
                             tsql += " GROUP BY maphong, tenphong, maicd, kqcdoan";
 
