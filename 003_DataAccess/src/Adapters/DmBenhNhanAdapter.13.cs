@@ -149,7 +149,7 @@ namespace DataAccess.Adapters
 						s += " GROUP BY cd.madv, dv.tendv, cls.maloai, loai.tenloai, cd.macls, cls.tencls, cls.gioitinh, cls.dvt, cd.dongia, cd.bhyt, cls.stt, cls.sttxn, cd.dichvu";
 						s += " ORDER BY cd.macls, cls.stt, cls.sttxn";
 						cmd = new NpgsqlCommand(s, bsConn);
-						cmd.Parameters.Add(new NpgsqlParameter("tungay", NpgsqlTypes.NpgsqlDbType.Timestamp)).Value = pTuNgay;
+						cmd.Parameters.Add(new NpgsqlParameter("tungay", NpgsqlTypes.NpgsqlDbType.Timestamp)).Value = pTuNgay.Date;
 						cmd.Parameters.Add(new NpgsqlParameter("denngay", NpgsqlTypes.NpgsqlDbType.Timestamp)).Value = pDenNgay;
 						cmd.Parameters.Add(new NpgsqlParameter("thangkt", NpgsqlTypes.NpgsqlDbType.Varchar)).Value = pThangKT;
 					}
@@ -254,7 +254,7 @@ namespace DataAccess.Adapters
 						s += " GROUP BY cd.madv, dv.tendv, cls.maloai, loai.tenloai, cd.macls, cls.tencls, cls.gioitinh, cls.dvt, cd.dongia, cd.bhyt, cls.stt, cls.sttxn, cd.dichvu";
 						s += " ORDER BY cd.macls, cls.stt, cls.sttxn";
 						cmd = new NpgsqlCommand(s, bsConn);
-						cmd.Parameters.Add(new NpgsqlParameter(":tungay", NpgsqlTypes.NpgsqlDbType.Timestamp)).Value = pTuNgay;
+						cmd.Parameters.Add(new NpgsqlParameter(":tungay", NpgsqlTypes.NpgsqlDbType.Timestamp)).Value = pTuNgay.Date;
 						cmd.Parameters.Add(new NpgsqlParameter(":denngay", NpgsqlTypes.NpgsqlDbType.Timestamp)).Value = pDenNgay;
 						cmd.Parameters.Add(new NpgsqlParameter(":maphong", NpgsqlTypes.NpgsqlDbType.Varchar)).Value = pMaPhong;
 						cmd.Parameters.Add(new NpgsqlParameter("thangkt", NpgsqlTypes.NpgsqlDbType.Varchar)).Value = pThangKT;
