@@ -185,10 +185,10 @@ namespace DataAccess.Adapters {
                         strsql1 += " ''";
                     }
                     // '\n' is a C# newline embedded in the SQL literal, so the drugs start on a
-                    // new line of the cell. Here THUOC.thuoc has no COALESCE. In PostgreSQL, ||
-                    // with NULL yields NULL, so a visit with no matching drug row gets a NULL
-                    // tenthuoc.
-                    strsql1 += " ||'\n' || THUOC.thuoc ";
+                    // new line of the cell. THUOC.thuoc is wrapped in COALESCE because in
+                    // PostgreSQL, || with NULL yields NULL, so a visit with no matching drug row
+                    // keeps the text before the newline.
+                    strsql1 += " ||'\n' || COALESCE(THUOC.thuoc, '') ";
                     strsql1 += " as tenthuoc, ";
                     strsql1 += "  nghe.tennghe, dantoc.tendt as tendantoc, kb.lydo, chucvu.tencv, dk.bacluong, dk.soluutru, dk.keluu ";
                     strsql1 += " FROM " + ClsTableName.tbl_dmbenhnhan + " AS bn ";
@@ -993,7 +993,7 @@ namespace DataAccess.Adapters {
                     } else {
                         strsql1 += " ''";
                     }
-                    strsql1 += " ||'\n' ||  THUOC.thuoc ";
+                    strsql1 += " ||'\n' ||  COALESCE(THUOC.thuoc, '') ";
                     strsql1 += " as tenthuoc, ";
                     strsql1 += " nghe.tennghe, dantoc.tendt as tendantoc, kb.lydo, chucvu.tencv, dk.bacluong, dk.soluutru, dk.keluu  ";
                     strsql1 += " FROM " + ClsTableName.tbl_dmbenhnhan + " AS bn ";
