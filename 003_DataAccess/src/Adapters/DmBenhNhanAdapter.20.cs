@@ -142,7 +142,7 @@ namespace DataAccess.Adapters
                        // Both parts produce the same column list in the same order. The union
                        // relies on this positional match, so a column added to one part must be
                        // added to the other in the same place.
-                       sql += " FROM ((" + sqlKb + ") union (" + sqlCls + ")) as a ";
+                       sql += " FROM ((" + sqlKb + ") union all (" + sqlCls + ")) as a ";
                        // The outer query groups again because one unit and sex pair can come from
                        // both parts and must come out as a single row.
                        sql += " GROUP BY tendv, gioitinh";
@@ -288,7 +288,7 @@ namespace DataAccess.Adapters
                         sql += " sum(loai3) as loai3,";
                         sql += " sum(loai4) as loai4,";
                         sql += " sum(loai5) as loai5";
-                        sql += " FROM ((" + sqlKb + ") union (" + sqlCls + ")) as a ";
+                        sql += " FROM ((" + sqlKb + ") union all (" + sqlCls + ")) as a ";
                         sql += " GROUP BY tendv, gioitinh";
                     }
                     else if (pThongKe == "1")
