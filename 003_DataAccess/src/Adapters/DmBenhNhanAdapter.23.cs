@@ -153,7 +153,7 @@ namespace DataAccess.Adapters
                     // values from htNew. drOld must therefore be the row as it was read, not an
                     // edited copy.
                     PgUpdate(ClsTableName.tbl_c_chinhdoituong,
-                        new string[] { "mabn", "makb", "maba" },
+                        new string[] { "mabn", "makb", "maba", "noitru" },
 
                         new string[] {"mabn", "makb", "maba",
                         "madt_bd","mathe_bd", "mabvdk_bd",
@@ -214,6 +214,8 @@ namespace DataAccess.Adapters
             }
             catch (Exception ex)
             {
+                if (trans?.Connection != null) trans.Rollback();
+                trans?.Dispose();
                 throw ex;
             }
         }
