@@ -338,8 +338,9 @@ namespace DataAccess.Adapters
                 sql += "    GROUP BY tieuhoa";
                 sql += "    UNION ALL SELECT THAN AS benh,";
                 sql += "                             count(THAN) AS soluong";
-                sql += "    FROM current.pskhamsk";
-                sql += "    WHERE plthan <> 'I'";
+                sql += "    FROM current.psdangky as ps";
+                sql += "    INNER JOIN current.pskhamsk as ksk ON ps.mabn = ksk.mabn and ps.makb = ksk.makb";
+                sql += "    WHERE COALESCE(ps. madvhd, '') = :madvhd and COALESCE(plthan, '') <> 'I' and COALESCE(plthan, '') <> ''";
                 sql += "    GROUP BY than";
                 sql += "    UNION ALL SELECT noitiet AS benh,";
                 sql += "                     count(noitiet) AS soluong";

@@ -209,6 +209,8 @@ namespace HosReg.Tests.BusinessLogic
             Db.Exec("insert into current.psdangky (mabn, makb, madvhd) values ('RQ07', 'K1', 'RQH'), ('RQ08', 'K1', 'RQH')");
             Db.Exec("insert into current.pskhamsk (mabn, makb, plsuckhoe, tuanhoan, pltuanhoan, hohap, plhohap, pltheluc) values " +
                 "('RQ07', 'K1', 'II', 'Tang huyet ap', 'II', 'Tang huyet ap', 'III', 'I'), ('RQ08', 'K1', 'II', 'Binh thuong', 'I', null, null, 'I')");
+            Db.Exec("insert into current.psdangky (mabn, makb, madvhd) values ('RQ09', 'K1', 'RQZ')"); // another contract
+            Db.Exec("insert into current.pskhamsk (mabn, makb, than, plthan) values ('RQ09', 'K1', 'Soi than', 'II')");
             Db.Exec("insert into current.psmotaxn (mabn, makb, macls, maloai, ketqua) values ('RQ07', 'K1', 'RQX1', 'RQL', '5.0'), ('RQ07', 'K1', 'RQX2', 'RQL', 'Gan nhiem mo')");
             Db.Exec("insert into current.pskhamha (mabn, makb, macls, ketluan_plaintext) values ('RQ08', 'K1', 'RQX1', '4.8')");
 
@@ -220,6 +222,7 @@ namespace HosReg.Tests.BusinessLogic
             DataTable benh = new RegDmBenhNhan().GetTongHopBenhKSK("RQH");
             Func<string, string, long> count = (muc, b) => N(benh.Rows.Cast<DataRow>().Single(x => (string)x["muc"] == muc && x["benh"].ToString() == b), "soluong");
             Assert.Equal(2L, count("1. Nội khoa", "Tang huyet ap")); // the same finding under two systems sums
+            Assert.DoesNotContain(benh.Rows.Cast<DataRow>(), x => x["benh"].ToString() == "Soi than");
             Assert.Equal(2L, count("Phân loại", "Loại II"));
             Assert.Equal(1L, count("Giới tính", "Nữ"));
             Assert.Equal(2, new RegDmBenhNhan().GetTongBenhKSK("RQH"));
