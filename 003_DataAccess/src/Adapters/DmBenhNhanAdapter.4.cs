@@ -255,9 +255,9 @@ namespace DataAccess.Adapters
                         {
                             object giadan = (benhnhan.Bhyt == 1 || benhnhan.Bhyt == 2) ? benhnhan.Congkham["giabh"] : benhnhan.Congkham["giadan"];
                             giadan = Math.Round(Convert.ToDouble("0" + giadan), 2);
-                            // Here giabh is converted without the DBNull check used in the other
+                            // Here giabh is converted with the same DBNull check used in the other
                             // branch.
-                            object giabh = Math.Round(Convert.ToDouble(benhnhan.Congkham["giabh"]), 2);
+                            object giabh = benhnhan.Congkham["giabh"] == DBNull.Value ? 0 : Math.Round(Convert.ToDouble(benhnhan.Congkham["giabh"]), 2);
 
                             string[] arrField21 = new string[] { "mabn", "makb", "madt", "madv", "maphong", "ngaykcb", "macls", "soluong", "dongia", "giabh", "thanhtien", "chenhlech",
                                 "dichvu", "dathu", "taikhoan", "tenmay", "thangkt", "namkt", "tinhtrang", "tygia", "dongiausd", "thanhtienusd", "mathe", "bhyt", "ldanh", "tile", "giabhdm", "chiphint"};
@@ -418,7 +418,7 @@ namespace DataAccess.Adapters
                                 cmd = new NpgsqlCommand(sql, bsConn, trans);
                                 cmd.Parameters.AddWithValue("mabn", benhnhan.Psdangky["mabn"]);
                                 cmd.Parameters.AddWithValue("makb", benhnhan.Psdangky["makb"]);
-                                cmd.Parameters.AddWithValue("macls", benhnhan.Congkham["macls"]);
+                                cmd.Parameters.AddWithValue("macls", benhnhan.Congkham?["macls"] ?? DBNull.Value);
                                 cmd.ExecuteNonQuery();
 
                                 //Thêm cls trong app
