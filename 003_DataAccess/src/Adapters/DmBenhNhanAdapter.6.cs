@@ -161,20 +161,20 @@ namespace DataAccess.Adapters
                                                     ,NpgsqlTypes.NpgsqlDbType.Numeric,NpgsqlTypes.NpgsqlDbType.Varchar
                                                     ,NpgsqlTypes.NpgsqlDbType.Varchar, NpgsqlTypes.NpgsqlDbType.Varchar};
 
-                    // The examination row is written with the sott value from Psdangky, not the
-                    // stt computed above.
+                    // The examination row is written with the stt computed above, the same value
+                    // as the registration row.
                     PgUpdate(
                         ClsTableName.tbl_c_khambenh
                         , new string[] { "mabn", "makb" }, arrFieldKb, arrTypeKb
                         , new object[] { benhnhan.Psdangky["mabn"],benhnhan.Psdangky["makb"],benhnhan.Psdangky["madv"]
-                                   ,benhnhan.Psdangky["maphong"],benhnhan.Psdangky["sott"],benhnhan.Psdangky["ngaydk"]
+                                   ,benhnhan.Psdangky["maphong"],stt,benhnhan.Psdangky["ngaydk"]
                                    ,benhnhan.Psdangky["huyetap"],benhnhan.Psdangky["nhietdo"],benhnhan.Psdangky["mach"]
                                    ,benhnhan.Psdangky["nhiptho"],benhnhan.Psdangky["chieucao"],benhnhan.Psdangky["cannang"]
                                    ,benhnhan.Psdangky["vongdau"],benhnhan.Psdangky["vongnguc"],benhnhan.Psdangky["tinhtrang"]
                                    ,benhnhan.Psdangky["tenmay"],benhnhan.Psdangky["hb"], benhnhan.Psdangky["fio2"]}
                         , trans);
-                    // The room's succhua is written only when the room changes, using the sott
-                    // from Psdangky.
+                    // The room's succhua is written only when the room changes, using the stt
+                    // computed above.
                     if (bChangePhong)
                     {
                         string[] arrFieldPhong = new string[]{ "maphong", "succhua" };
@@ -182,7 +182,7 @@ namespace DataAccess.Adapters
                         PgUpdate(
                         ClsTableName.tbl_dmphong
                         , new string[] { "maphong" }, arrFieldPhong, arrTypePhong
-                        , new object[] { benhnhan.Psdangky["maphong"],benhnhan.Psdangky["sott"]}
+                        , new object[] { benhnhan.Psdangky["maphong"],stt}
                         , trans);
                     }
                     // With an examination-fee item present, any existing fee line is voided first

@@ -153,6 +153,12 @@ namespace HosReg.Tests.BusinessLogic
             Assert.Equal("Anh", Db.Value("select ten from current.dmbenhnhan where mabn = 'PTU1'"));
             Assert.Equal("BV Cho Ray", Db.Value("select noigt from current.psdangky where mabn = 'PTU1' and makb = 'PTKBU1'"));
             Assert.Equal(7m, Convert.ToDecimal(Db.Value("select sott from current.psdangky where mabn = 'PTU1' and makb = 'PTKBU1'")));
+            // A room change gives the visit, its exam and the new room the room's next number.
+            Room("PTP3", 4);
+            reg.benhnhan.Psdangky["maphong"] = "PTP3";
+            Assert.True(reg.UpdBenhNhan(true, true));
+            Assert.Equal("5|5|5", Db.Value("select ps.sott || '|' || kb.sott || '|' || ph.succhua from current.psdangky ps, current.khambenh kb, current.dmphong ph " +
+                "where ps.makb = 'PTKBU1' and kb.makb = 'PTKBU1' and ph.maphong = 'PTP3'"));
 
             // Cancel frees a reserved patient number only while no patient holds it, and the visit number.
             reg.benhnhan = NewPatient("PTU9", "PTKBU9", "PTP2", DateTime.Now);
