@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using LibraryApp;
 using Npgsql;
@@ -88,23 +89,23 @@ namespace DataAccess.Adapters
             // columns; every price is scaled by pTile, e.g. 100000 * 1.5 = 150000.
             if (pTT37 == "1")
             {
-                // pTile is pasted via ToString, which follows the current culture's decimal
-                // separator.
-                strSql += " (b.giabh03 * " + pTile.ToString() + ") as giabh , ";
-                strSql += " (b.giadan03 * " + pTile.ToString() + ") as giadan, ";
-                strSql += " (b.giadv03 * " + pTile.ToString() + ") as giadv,";
+                // pTile is pasted via ToString with the invariant culture, so the decimal
+                // separator is always a dot.
+                strSql += " (b.giabh03 * " + pTile.ToString(CultureInfo.InvariantCulture) + ") as giabh , ";
+                strSql += " (b.giadan03 * " + pTile.ToString(CultureInfo.InvariantCulture) + ") as giadan, ";
+                strSql += " (b.giadv03 * " + pTile.ToString(CultureInfo.InvariantCulture) + ") as giadv,";
             }
             else if (pTT37 == "2")
             {
-                strSql += " (b.giabh07 * " + pTile.ToString() + ") as giabh , ";
-                strSql += " (b.giadan07 * " + pTile.ToString() + ") as giadan, ";
-                strSql += " (b.giadv07 * " + pTile.ToString() + ") as giadv,";
+                strSql += " (b.giabh07 * " + pTile.ToString(CultureInfo.InvariantCulture) + ") as giabh , ";
+                strSql += " (b.giadan07 * " + pTile.ToString(CultureInfo.InvariantCulture) + ") as giadan, ";
+                strSql += " (b.giadv07 * " + pTile.ToString(CultureInfo.InvariantCulture) + ") as giadv,";
             }
             else
             {
-                strSql += " (b.giabh * " + pTile.ToString() + ") as giabh , ";
-                strSql += " (b.giadan * " + pTile.ToString() + ") as giadan, ";
-                strSql += " (b.giadv * " + pTile.ToString() + ") as giadv,";
+                strSql += " (b.giabh * " + pTile.ToString(CultureInfo.InvariantCulture) + ") as giabh , ";
+                strSql += " (b.giadan * " + pTile.ToString(CultureInfo.InvariantCulture) + ") as giadan, ";
+                strSql += " (b.giadv * " + pTile.ToString(CultureInfo.InvariantCulture) + ") as giadv,";
             }
             
             strSql += "        b.maloai, b.kho, COALESCE(macha,' ')as macha, laybo, thutu, mabo, loai.phieuyc, b.slmau, b.giausd, ";
