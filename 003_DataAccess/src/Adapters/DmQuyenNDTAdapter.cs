@@ -394,7 +394,7 @@ namespace DataAccess.Adapters
                 cmd.ExecuteNonQuery();
                 trans.Commit();
             }
-            catch (NpgsqlException ex)
+            catch (Exception ex)
             {
                 trans.Rollback();
                 throw (ex);
@@ -628,10 +628,10 @@ namespace DataAccess.Adapters
                 sql += "     sophieu = :sophieu,";
                 sql += "     tuanthai = :tuanthai,";
                 sql += "     madd = :madd";
-                // Plain '=' here does not match NULL maba or iddienbien, unlike the COALESCE
-                // lookup in GetPhieuNghiDt, so rows holding NULL there are not updated. The
+                // COALESCE makes a NULL maba or iddienbien match an empty-string argument, as in
+                // the lookup in GetPhieuNghiDt, and only the live certificate is updated. The
                 // certificate number and book can be changed by this update.
-                sql += " WHERE mabn = :mabn and makb = :makb and maba = :maba and iddienbien = :iddienbien";
+                sql += " WHERE mabn = :mabn and makb = :makb and COALESCE(maba, '') = :maba and COALESCE(iddienbien, '') = :iddienbien and xoa = 0";
 
                 cmd = new NpgsqlCommand(sql, conn);
                 cmd.Parameters.Add(new NpgsqlParameter("mabn", NpgsqlDbType.Varchar)).Value = pMabn;
@@ -681,7 +681,7 @@ namespace DataAccess.Adapters
                 sql = "";
                 sql = sql + " UPDATE " + ClsTableName.tbl_c_nghiduongthai;
                 sql += " SET xoa = 1, ngayxoa  = LOCALTIMESTAMP";
-                sql += " WHERE mabn = :mabn and makb = :makb and maba = :maba and quyen = :quyen and kyhieu = :kyhieu and sophieu = :sophieu";
+                sql += " WHERE mabn = :mabn and makb = :makb and COALESCE(maba, '') = :maba and quyen = :quyen and kyhieu = :kyhieu and sophieu = :sophieu";
 
                 cmd = new NpgsqlCommand(sql, conn);
                 cmd.Parameters.Add(new NpgsqlParameter("mabn", NpgsqlDbType.Varchar)).Value = pMabn;
