@@ -431,7 +431,7 @@ namespace DataAccess.Adapters
                 cmd.ExecuteNonQuery();
                 trans.Commit();
             }
-            catch (NpgsqlException ex)
+            catch (Exception ex)
             {
                 trans.Rollback();
                 throw ex;
@@ -701,7 +701,7 @@ namespace DataAccess.Adapters
                 // Only the live slip for this patient visit is rewritten. Book, symbol and number
                 // can change here, but the books' current numbers in tbl_dmquyenno are not
                 // touched.
-                sql += " WHERE mabn = :mabn and makb = :makb and maba = :maba and iddienbien = :iddienbien and xoa = 0";
+                sql += " WHERE mabn = :mabn and makb = :makb and COALESCE(maba, '') = :maba and COALESCE(iddienbien, '') = :iddienbien and xoa = 0";
                 cmd = new NpgsqlCommand(sql, conn);
                 cmd.Parameters.Add(new NpgsqlParameter("mabn", NpgsqlTypes.NpgsqlDbType.Varchar)).Value = pMabn;
                 cmd.Parameters.Add(new NpgsqlParameter("makb", NpgsqlTypes.NpgsqlDbType.Varchar)).Value = pMakb;
@@ -749,7 +749,7 @@ namespace DataAccess.Adapters
                 sql += " SET xoa = 1, ngayxoa  = LOCALTIMESTAMP";
                 // This is a soft delete: the row stays, stamped with xoa = 1 and the server time,
                 // so SuDungLai can reuse the number later.
-                sql += " WHERE mabn = :mabn and makb = :makb and maba = :maba and quyen = :quyen and kyhieu = :kyhieu and sophieu = :sophieu";
+                sql += " WHERE mabn = :mabn and makb = :makb and COALESCE(maba, '') = :maba and quyen = :quyen and kyhieu = :kyhieu and sophieu = :sophieu";
                 cmd = new NpgsqlCommand(sql, conn);
                 cmd.Parameters.Add(new NpgsqlParameter("mabn", NpgsqlTypes.NpgsqlDbType.Varchar)).Value = pMabn;
                 cmd.Parameters.Add(new NpgsqlParameter("makb", NpgsqlTypes.NpgsqlDbType.Varchar)).Value = pMakb;
@@ -820,7 +820,7 @@ namespace DataAccess.Adapters
                     if (pTheoGio == true)
                         strSql += " WHERE  (ct.ngaylap :: timestamp) >=:tungay AND (ct.ngaylap :: timestamp) <=:denngay";
                     else
-                        strSql += " WHERE  (ct.ngaylap :: date) >=:tungay AND (ct.ngaylap :: date) <=:denngay";
+                        strSql += " WHERE  (ct.ngaylap :: date) >= (:tungay :: date) AND (ct.ngaylap :: date) <= (:denngay :: date)";
                     strSql += "    AND COALESCE(ct.xoa, 0) = 0";
                     cmd = new NpgsqlCommand(strSql, bsConn);
                     cmd.Parameters.AddWithValue("tungay", pTuNgay);
