@@ -287,10 +287,10 @@ namespace DataAccess.Adapters
                     NpgsqlTypes.NpgsqlDbType.Varchar, NpgsqlTypes.NpgsqlDbType.Varchar, NpgsqlTypes.NpgsqlDbType.Varchar,
                     NpgsqlTypes.NpgsqlDbType.Varchar, NpgsqlTypes.NpgsqlDbType.Integer,
                     NpgsqlTypes.NpgsqlDbType.Integer};
-                // The card is matched by mathe alone, so every row that shares the card number is
-                // overwritten with this patient's values.
+                // The card is matched by mathe and mabn, so only this patient's row for the card
+                // number is overwritten.
                 this.PgUpdate(
-                    TableName, new string[] { "mathe" }, this.arrField, this.arrType,
+                    TableName, new string[] { "mathe", "mabn" }, this.arrField, this.arrType,
                     new object[] { thebhyt.Mathe, thebhyt.Ngaybd, thebhyt.Ngaykt, thebhyt.Mabvdk, thebhyt.Mabvkb, thebhyt.Macc, 
                                      thebhyt.Mabn, thebhyt.Ngaycuoi, thebhyt.Songay,thebhyt.Namkt }, trans);
 
@@ -412,14 +412,14 @@ namespace DataAccess.Adapters
 
                 }
 
-                // On failure there is no Rollback before the rethrow, so the transaction is left
-                // open on the shared connection.
+                // On failure the transaction is rolled back before the rethrow.
                 trans.Commit();
 
                 vReturn = true;
             }
             catch (NpgsqlException ex)
             {
+                trans.Rollback();
                 throw ex;
             }
             return vReturn;

@@ -51,10 +51,11 @@ namespace HosReg.Tests.BusinessLogic
             reg.thebhyt.Mathe = "CDXXX";
             Assert.Null(reg.getTTThe());
 
-            reg.thebhyt = new DmTheBHYT { Mabn = "CD5", Mathe = "CD4790000000002", Ngaybd = new DateTime(2024, 1, 1), Ngaykt = future, Mabvdk = "CDBV1", Macc = "GD", Ngaycuoi = 3, Songay = 5, Namkt = "2024" };
+            reg.thebhyt = new DmTheBHYT { Mabn = "CD3", Mathe = "CD4790000000001", Ngaybd = new DateTime(2024, 1, 1), Ngaykt = future.AddDays(1), Mabvdk = "CDBV1", Macc = "GD", Ngaycuoi = 3, Songay = 5, Namkt = "2024" };
             Assert.True(reg.Update());
-            Assert.Equal("CD5", Db.Value("select mabn from current.dmthebhyt where mathe = 'CD4790000000002'"));
-            Assert.Equal(future, Db.Value("select ngaykt from current.dmthebhyt where mathe = 'CD4790000000002'"));
+            Assert.Equal(future.AddDays(1), Db.Value("select ngaykt from current.dmthebhyt where mabn = 'CD3'"));
+            Assert.Equal(future, Db.Value("select ngaykt from current.dmthebhyt where mabn = 'CD1'")); // the other holder's row of the number stays
+            reg.thebhyt.Mathe = "CD4790000000002";
             Assert.True(reg.Delete());
             Assert.Equal(0L, Convert.ToInt64(Db.Value("select count(*) from current.dmthebhyt where mathe = 'CD4790000000002'")));
             Assert.Equal(2L, Convert.ToInt64(Db.Value("select count(*) from current.dmthebhyt where mathe = 'CD4790000000001'")));
