@@ -464,10 +464,10 @@ namespace DataAccess.Adapters
                 _dk        = _dk + " and date_part('year',ngaykcb)  = " + _ngay.Year.ToString();
 
                 sql = " update " + ClsTableName.tbl_c_ordinal + "  set tuso =:tuso, denso =:denso";
-                sql = sql + " where phankhu =:phankhu " + _dk;
+                sql = sql + " where phankhu =:phankhu and tenmayw = '' " + _dk;
                 // The denso < :denso guard stops the zone counter from moving backwards. When the
-                // stored value is already equal or higher, zero rows change and an insert follows,
-                // which can leave a second row for the same zone and day.
+                // stored value is already equal or higher, zero rows change, and the insert below
+                // only adds a row when the zone has none for that day.
                 sql = sql + " and denso < :denso ";
                 cmd = new NpgsqlCommand(sql, bsConn);
                 cmd.Parameters.AddWithValue("tuso",     pTuSo);
@@ -479,7 +479,8 @@ namespace DataAccess.Adapters
                     sql = " insert into " + ClsTableName.tbl_c_ordinal + " (tenmayw, phankhu, ngaykcb, so, tuso, denso) ";
                     // Zone-level rows carry an empty tenmayw and so = 0, which keeps them apart
                     // from the per-machine rows written by UpdateDocSo.
-                    sql = sql + " values('', :phankhu, :ngaykcb, :so, :tuso, :denso)";
+                    sql = sql + " select '', :phankhu, :ngaykcb, :so, :tuso, :denso";
+                    sql = sql + " where not exists (select 1 from " + ClsTableName.tbl_c_ordinal + " where phankhu =:phankhu and tenmayw = '' " + _dk + ")";
                     cmd = new NpgsqlCommand(sql, bsConn);
                     cmd.Parameters.AddWithValue("phankhu",  pPhanKhu);
                     cmd.Parameters.AddWithValue("ngaykcb",  _ngay.Date);

@@ -98,6 +98,7 @@ namespace HosReg.Tests.BusinessLogic
             // by counter: the zone row never moves backwards; the LED row takes the latest numbers
             Assert.True(reg.UpdateDocSoTheoBan("92", 3, 1, 20));
             Assert.True(reg.UpdateDocSoTheoBan("92", 3, 4, 8));
+            Assert.Equal(1L, Db.Value("select count(*) from current.ordinal where phankhu = '92'")); // one zone row a day
             Assert.Equal(20m, Convert.ToDecimal(reg.GetSoMaxPhucVu("92", today)));
             Assert.Equal(0m, Convert.ToDecimal(reg.GetSoMax(92, today)));
             Assert.Equal(1L, Db.Value("select count(*) from current.led where phankhu = '92'"));
