@@ -449,14 +449,14 @@ namespace DataAccess.Adapters
                     PgUpdate(ClsTableName.tbl_dmphong, new string[] { "maphong" }, arrFieldP, arrTypeP,
                              new object[] { pMaPhong, stt }, trans);
                 }
-                // The transaction is only committed on success. The catch rethrows without rolling
-                // back, so a failed statement leaves the transaction open on the shared
-                // connection.
+                // The transaction is only committed on success. The catch rolls it back before
+                // rethrowing.
                 trans.Commit();
                 n = true;
             }
             catch (NpgsqlException ex)
             {
+                trans.Rollback();
                 throw ex;
             }
             //
@@ -1126,7 +1126,7 @@ namespace DataAccess.Adapters
                             // The referral document is read from disk when a path is given that is
                             // not the default name "giayluucv_" plus the new code. Otherwise null
                             // is stored. A missing file throws IOException, which the catch below
-                            // does not handle.
+                            // rolls back and rethrows.
                             byte[] bGiayLuuChuyenTuyen = GiayLuuChuyenTuyen != "" && GiayLuuChuyenTuyen != "giayluucv_" + sokb ? File.ReadAllBytes(GiayLuuChuyenTuyen) : null;
                             //Cập nhật bảng Đăng ký
                             if (pMienChiTra == 0)
@@ -1232,10 +1232,10 @@ namespace DataAccess.Adapters
                             arrField = new string[] { "mabn", "makb", "maba", "ngaygio", "madv", "maphong", "thangkt", "namkt", "sogiuong", "buong", "maxt" };
                             // The treatment log reuses sogiuong and buong to store the test code
                             // and its price. The price is the general price for object type "06"
-                            // and the insurance price otherwise. htCls is read here even when the
-                            // test order above was skipped.
+                            // and the insurance price otherwise. When htCls is null the test code
+                            // is null and the price is 0.
                             PgInsert(ClsTableName.tbl_c_qtdieutri, arrField, new object[]
-                                                { ht1["mabn"], sokb, ht1["maba"], pNgayDk, GetMaDv(pMaPhong), pMaPhong, pThangkt, pNamkt, htCls["macls"],ht1["madt"]?.ToString()=="06"? Convert.ToDouble(htCls["giadan"]):Convert.ToDouble(htCls["giabh"]), "07" }
+                                                { ht1["mabn"], sokb, ht1["maba"], pNgayDk, GetMaDv(pMaPhong), pMaPhong, pThangkt, pNamkt, htCls?["macls"],ht1["madt"]?.ToString()=="06"? Convert.ToDouble(htCls?["giadan"]):Convert.ToDouble(htCls?["giabh"]), "07" }
                                                 , trans);
 
                             //Cập nhật nhập viện
@@ -1267,10 +1267,14 @@ namespace DataAccess.Adapters
             }
             catch (NpgsqlException ex)
             {
-                // Only a database error rolls back the current patient's transaction. Other
-                // exceptions (file, conversion) leave it open on the shared connection.
+                // Any error rolls back the current patient's transaction before it is rethrown.
                 trans.Rollback();
                 throw ex;
+            }
+            catch (Exception)
+            {
+                trans?.Rollback();
+                throw;
             }
 
             return s;
@@ -1427,6 +1431,11 @@ namespace DataAccess.Adapters
                 trans.Rollback();
                 throw ex;
             }
+            catch (Exception)
+            {
+                trans?.Rollback();
+                throw;
+            }
             return n;
         }
 
@@ -1512,6 +1521,11 @@ namespace DataAccess.Adapters
                                     , new NpgsqlTypes.NpgsqlDbType[] { NpgsqlTypes.NpgsqlDbType.Varchar, NpgsqlTypes.NpgsqlDbType.Boolean, NpgsqlTypes.NpgsqlDbType.Boolean }
                                     , new object[] { sokb, true, false }
                                     , trans);
+                }
+                else
+                {
+                    trans.Rollback();
+                    return s;
                 }
                 //Lấy số Thứ tự lúc nhập phòng
                 double stt = GetMaxStt(pMaPhong) + 1;

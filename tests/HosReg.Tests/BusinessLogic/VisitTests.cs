@@ -134,7 +134,7 @@ namespace HosReg.Tests.BusinessLogic
         [Fact]
         public void ContractHealthCheck_RegistersPatientVisitAndPackageTests()
         {
-            PatientTests.Clear("VSK1"); PatientTests.Clear("VSK2");
+            PatientTests.Clear("VSK1"); PatientTests.Clear("VSK2"); PatientTests.Clear("VSK3");
             Db.Exec("delete from current.sokb where makb in ('VSKB11', '00VSKB12')");
             Db.Exec("insert into current.sokb (makb, tam, dacap) values ('VSKB11', false, false), ('00VSKB12', false, false)");
             Db.Exec("delete from current.dmcls where macls in ('VSGOI', 'VSCON')");
@@ -160,6 +160,11 @@ namespace HosReg.Tests.BusinessLogic
             Assert.Equal("00VSKB12", makb); // the lowest free visit number
             Assert.Equal(5m, Convert.ToDecimal(Db.Value("select sott from current.psdangky where mabn = 'VSK2' and makb = :p0", makb)));
             Assert.Equal(1m, Convert.ToDecimal(Db.Value("select dakham from current.khambenh where mabn = 'VSK2' and makb = :p0", makb)));
+
+            // With no free visit number nothing is registered.
+            Db.Exec("update current.sokb set tam = true where tam = false and dacap = false");
+            Assert.Equal("", ps.DangKyKSKHopDong_PhuSanCT(KskPatient("VSK3"), "KS", "VSP3", ngay, "test", "may1", "05", "2024", null, "", "", "", "", "", "", false));
+            Assert.Equal(0L, Db.Value("select count(*) from current.psdangky where mabn = 'VSK3'"));
         }
 
         [Fact]
