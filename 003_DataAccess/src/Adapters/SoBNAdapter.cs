@@ -97,8 +97,8 @@ namespace DataAccess.Adapters
             }
             catch (System.Exception ex)
             {
-                // This catch has no rollback, so a failed update leaves the transaction open on
-                // the shared connection.
+                // Roll back an open transaction so it is not left on the shared connection.
+                if (this.trans != null && this.trans.Connection != null) this.trans.Rollback();
                 throw ex;
             }
             
