@@ -471,12 +471,12 @@ namespace BusinessLogic
         /// </summary>
         public DataSet GetTongHopKSK_HoaHoa(string pMadvhd, string pMaclsLoaiTru)
         {
-            return objBenhNhanAdapter.GetTongHopKSK_CyraTix(pMadvhd, pMaclsLoaiTru);
+            return objBenhNhanAdapter.GetTongHopKSK_HoaHoa(pMadvhd, pMaclsLoaiTru);
         }
 
         public DataSet GetTongHopKSK_PhuSanCT(string pMadvhd, string pMaclsLoaiTru)
         {
-            return objBenhNhanAdapter.GetTongHopKSK_ObvoLio(pMadvhd, pMaclsLoaiTru);
+            return objBenhNhanAdapter.GetTongHopKSK_PhuSanCT(pMadvhd, pMaclsLoaiTru);
         }
 
         public DataSet GetTongHopKSK(string pMadvhd, string pMaclsLoaiTru)

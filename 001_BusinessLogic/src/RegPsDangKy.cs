@@ -343,7 +343,7 @@ namespace BusinessLogic
                 string pMaDanToc, string pMaTonGiao, string pMaNghe, string pMaChucVu, string pNoiCt, string pDiaChiNoiCt, bool pDaThu)
         {
             // Returns a string from the adapter, while the HoaHao variant returns a bool.
-            return objPsDangKyAdapter.DangKyKSKHopDong_ObvoLio(pBenhNhan, pMadt, pMaPhong, pNgayDk, pTaikhoan,
+            return objPsDangKyAdapter.DangKyKSKHopDong_PhuSanCT(pBenhNhan, pMadt, pMaPhong, pNgayDk, pTaikhoan,
                 pTenmay, pThangkt, pNamkt, pCls, pMaDanToc, pMaTonGiao, pMaNghe, pMaChucVu, pNoiCt, pDiaChiNoiCt, pDaThu);
         }
 
@@ -374,7 +374,7 @@ namespace BusinessLogic
         {
             // Takes the visit code from the caller, while the other health-check registration does
             // not.
-            return objPsDangKyAdapter.DangKyKSKHopDong_DravaDor(pBenhNhan, pMakb, pMadt, pMaPhong, pNgayDk, pTaikhoan,
+            return objPsDangKyAdapter.DangKyKSKHopDong_HoaHao(pBenhNhan, pMakb, pMadt, pMaPhong, pNgayDk, pTaikhoan,
                 pTenmay, pThangkt, pNamkt, pCls, pMaDanToc, pMaTonGiao, pMaNghe, pMaChucVu, pNoiCt, pDiaChiNoiCt, pDaThu);
         }
 

@@ -314,7 +314,7 @@ namespace DataAccess.Adapters
         /// test name with its reference ranges. "ketqua" holds each patient's results. Codes listed
         /// in pMaclsLoaiTru are left out of the last two tables.
         /// </summary>
-        public DataSet GetTongHopKSK_CyraTix(string pMadvhd, string pMaclsLoaiTru)
+        public DataSet GetTongHopKSK_HoaHoa(string pMadvhd, string pMaclsLoaiTru)
         {
             DataSet ds = new DataSet();
             try
@@ -470,11 +470,11 @@ namespace DataAccess.Adapters
 
 
         /// <summary>
-        /// Same three tables as GetTongHopKSK_CyraTix, with the same exclusion rules. Only the
+        /// Same three tables as GetTongHopKSK_HoaHoa, with the same exclusion rules. Only the
         /// first table differs: it returns the individual check-up fields as stored, without
         /// joining or renaming them.
         /// </summary>
-        public DataSet GetTongHopKSK_ObvoLio(string pMadvhd, string pMaclsLoaiTru)
+        public DataSet GetTongHopKSK_PhuSanCT(string pMadvhd, string pMaclsLoaiTru)
         {
             DataSet ds = new DataSet();
             try

@@ -1302,7 +1302,7 @@ namespace DataAccess.Adapters
         /// <param name="pDiaChiNoiCt"></param>
         /// <param name="pDaThu"></param>
         /// <returns></returns>
-        public bool DangKyKSKHopDong_DravaDor(DataRow pBenhNhan, string pMakb, string pMadt, string pMaPhong, DateTime pNgayDk, 
+        public bool DangKyKSKHopDong_HoaHao(DataRow pBenhNhan, string pMakb, string pMadt, string pMaPhong, DateTime pNgayDk, 
             string pTaikhoan, string pTenmay, string pThangkt, string pNamkt, DataTable pCls,
             string pMaDanToc, string pMaTonGiao, string pMaNghe, string pMaChucVu, string pNoiCt, string pDiaChiNoiCt, bool pDaThu)
         {
@@ -1384,7 +1384,7 @@ namespace DataAccess.Adapters
                                             , NpgsqlTypes.NpgsqlDbType.Varchar, NpgsqlTypes.NpgsqlDbType.Varchar, NpgsqlTypes.NpgsqlDbType.Varchar
                                             , NpgsqlTypes.NpgsqlDbType.Numeric, NpgsqlTypes.NpgsqlDbType.Numeric};
                
-                // Exam rows start with dakham 0 here, while the ObvoLio variant writes 1.
+                // Exam rows start with dakham 0 here, while the PhuSanCT variant writes 1.
                 PgInsert(ClsTableName.tbl_c_khambenh, arrFieldK, arrTypeK,
                         new object[]{pBenhNhan["mabn"], pMakb, stt, pNgayDk, GetMaDv(pMaPhong),
                                         pMaPhong, 0, 1,pThangkt,pNamkt, pTaikhoan, pTenmay,1, 1}, trans);
@@ -1460,7 +1460,7 @@ namespace DataAccess.Adapters
         /// <param name="pDiaChiNoiCt"></param>
         /// <param name="pDaThu"></param>
         /// <returns></returns>
-        public string DangKyKSKHopDong_ObvoLio(DataRow pBenhNhan, string pMadt, string pMaPhong, DateTime pNgayDk,
+        public string DangKyKSKHopDong_PhuSanCT(DataRow pBenhNhan, string pMadt, string pMaPhong, DateTime pNgayDk,
             string pTaikhoan, string pTenmay, string pThangkt, string pNamkt, DataTable pCls,
             string pMaDanToc, string pMaTonGiao, string pMaNghe, string pMaChucVu, string pNoiCt, string pDiaChiNoiCt, bool pDaThu)
         {
