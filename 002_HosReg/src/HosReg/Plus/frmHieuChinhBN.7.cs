@@ -251,10 +251,10 @@ namespace HosReg.Plus
         }
         private void txtVietTat_TextChanged(object sender, EventArgs e)
         {
-            n();
+            xoaMaXa();
         }
         // An emptied abbreviation drops the commune it had chosen.
-        private void n()
+        private void xoaMaXa()
         {
             if (txtVietTat.Text.Trim() == "") txtMaXa.Text = "";
         }
