@@ -103,24 +103,25 @@ namespace DataAccess.Adapters
         }
         /// <summary>
         /// Saves the follow-up text on the exam row and then replaces the assessment by deleting it
-        /// and inserting it again. The trans field is never opened in this class, so none of these
-        /// steps shares a transaction.
+        /// and inserting it again, all in one transaction.
         /// </summary>
         public bool UpdXuTriTeNga(string pMaBn, string pMaKb, string pMaba, string pMaPhong, string pXuTriTeNga, string pTuVanKhac, Hashtable pTeNga)
         {
             //Init
             bool reval = false;
+            trans = bsConn.BeginTransaction();
             try
             {
                 string sql = " UPDATE " + ClsTableName.tbl_c_khambenh;
                 sql += " SET  xutritenga =:xutritenga, tuvankhac =:tuvankhac  ";
-                // Only outpatient exam rows, with an empty maba, get the text, even when pMaba is
-                // set.
-                sql += " WHERE mabn =:mabn and makb =:makb and maphong =:maphong and COALESCE(maba,'') = '' ";
-                cmd = new NpgsqlCommand(sql, bsConn);
+                // The exam row of the same record as the assessment (empty maba for outpatients)
+                // gets the text.
+                sql += " WHERE mabn =:mabn and makb =:makb and maphong =:maphong and COALESCE(maba,'') = :maba ";
+                cmd = new NpgsqlCommand(sql, bsConn, trans);
                 cmd.Parameters.AddWithValue("mabn", pMaBn);
                 cmd.Parameters.AddWithValue("makb", pMaKb);
                 cmd.Parameters.AddWithValue("maphong", pMaPhong);
+                cmd.Parameters.AddWithValue("maba", pMaba ?? "");
                 cmd.Parameters.AddWithValue("xutritenga", pXuTriTeNga);
                 cmd.Parameters.AddWithValue("tuvankhac", pTuVanKhac);
 
@@ -132,10 +133,12 @@ namespace DataAccess.Adapters
                 this.PgInsert(ClsTableName.tbl_c_pstenga,
                     new string[] { "mabn", "makb", "loai", "nguycocao", "capcuunang", "chidinhchamsoc", "tsdiung", "nhiem", "khongnguoinha", "khuyentat", "uutienhotro", "ycdichvu", "nguycotrungbinh", "diem", "thuocdiung", "maba" },
                     new object[] { pMaBn, pMaKb, pTeNga["loaitenga"], pTeNga["nguycocao"], pTeNga["capcuunang"], pTeNga["chidinhchamsoc"], pTeNga["tsdiung"], pTeNga["nhiem"], pTeNga["khongnguoinha"], pTeNga["khuyentat"], pTeNga["uutienhotro"], pTeNga["ycdichvu"], pTeNga["nguycotrungbinh"], pTeNga["diem"], pTeNga["thuocdiung"], pMaba }, trans);
+                trans.Commit();
                 reval = true;
             }
-            catch (NpgsqlException ex)
+            catch (Exception ex)
             {
+                trans.Rollback();
                 throw ex;
             }
             return reval;

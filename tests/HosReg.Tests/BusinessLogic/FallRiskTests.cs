@@ -61,11 +61,13 @@ namespace HosReg.Tests.BusinessLogic
             Db.Exec("insert into current.dmdonvi (madv, tendv) values ('FRV', 'Khoa Noi'), ('FRR', 'Khoa Ngoai')");
             Db.Exec("insert into current.psdangky (mabn, makb, maba) values ('FR0002', 'KB1', 'BA1')");
             Db.Exec("insert into current.bnnoitru (mabn, makb, maba, madvvv, madv, ngayvv) values ('FR0002', 'KB1', 'BA1', 'FRV', 'FRR', '2091-03-02')");
+            Db.Exec("insert into current.khambenh (mabn, makb, maphong, maba) values ('FR0002', 'KB1', 'FRP', 'BA1')");
 
             RegPsTeNga reg = new RegPsTeNga();
             Assert.True(reg.UpdXuTriTeNga("FR0002", "KB1", "BA1", "FRP", "x", "y", TeNga("3", "7")));
             Hashtable h = reg.GetXuTriTeNga("FR0002", "KB1", "BA1", "");
             Assert.Equal("7", h["diem"]);
+            Assert.Equal("x", h["xutritenga"]);
             Assert.Equal("Khoa Noi", h["khoavv"]);
             Assert.Equal("Khoa Ngoai", h["khoarv"]);
             Assert.Equal(new DateTime(2091, 3, 2), h["ngayvv"]);
