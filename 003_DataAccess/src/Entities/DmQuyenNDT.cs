@@ -11,8 +11,7 @@ namespace DataAccess.Entities{
 		private string sohientai;
 		private int sudung;
 		/// <summary>
-		/// These public fields are never read or written by this class. The Quyen_old and
-		/// Kyhieu_old properties below do not use them.
+		/// The key of the book being edited, kept by Quyen_old and Kyhieu_old below.
 		/// </summary>
 		public string quyen_old;
 		public string kyhieu_old;
@@ -84,21 +83,14 @@ namespace DataAccess.Entities{
 			get { return sudung;}
 		}
 		
-		/// <summary>
-		/// This property reads and writes quyen, the same field as Quyen, so setting Quyen_old
-		/// overwrites the current book value.
-		/// </summary>
 		public string Quyen_old{
-			set{quyen=value;}
-			get{return quyen;}
+			set{quyen_old=value;}
+			get{return quyen_old;}
 		}
 		
-		/// <summary>
-		/// Same as above: this property shares kyhieu with Kyhieu.
-		/// </summary>
 		public string Kyhieu_old{
-			set{kyhieu=value;}
-			get{return kyhieu;}
+			set{kyhieu_old=value;}
+			get{return kyhieu_old;}
 		}
 	}
 }

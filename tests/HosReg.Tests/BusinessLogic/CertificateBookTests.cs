@@ -144,7 +144,12 @@ namespace HosReg.Tests.BusinessLogic
             Assert.True(reg.QuyenNDTExists("Q1", "CDA"));
             Assert.Equal(19m, reg.GetQuyenNDT().Rows.Cast<DataRow>().Single(x => (string)x["kyhieu"] == "CDA")["soluongton"]);
             Assert.True(reg.KtSoPhieu("Q1", "CDA", "21"));
-            reg.dmquyenndt = new DmQuyenNDT { Kyhieu = "CDA", Quyen = "Q1", Tuso = "1", Denso = "30", Kyhieu_old = "CDA", Quyen_old = "Q1" };
+            // a new key: the row is found by the old one
+            reg.dmquyenndt = new DmQuyenNDT { Kyhieu = "CDB", Quyen = "Q2", Tuso = "1", Denso = "20", Kyhieu_old = "CDA", Quyen_old = "Q1" };
+            reg.LuuChinh();
+            Assert.True(reg.QuyenNDTExists("Q2", "CDB"));
+            Assert.False(reg.QuyenNDTExists("Q1", "CDA"));
+            reg.dmquyenndt = new DmQuyenNDT { Kyhieu = "CDA", Quyen = "Q1", Tuso = "1", Denso = "30", Kyhieu_old = "CDB", Quyen_old = "Q2" };
             reg.LuuChinh();
             Assert.False(reg.KtSoPhieu("Q1", "CDA", "21"));
             Assert.Equal("1", reg.GetSoBLHienTai());
