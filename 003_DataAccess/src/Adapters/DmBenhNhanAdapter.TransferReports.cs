@@ -309,9 +309,7 @@ namespace DataAccess.Adapters
                             sql += "       AND(kb.thangkt :: int) >=:tuthang                                   ";
                             sql += "       AND(kb.thangkt :: int) <=:denthang                                  ";
                             sql += "       AND kb.namkt=:namkt                                                 ";
-                            // This branch filters deleted rows on kb.xoa, while the other branches
-                            // use cv.xoa.
-                            sql += "       AND COALESCE(kb.xoa, 0) = 0                                         ";
+                            sql += "       AND COALESCE(cv.xoa, 0) = 0                                         ";
                             if (pMadt != "")
                             {
                                 sql += "   AND ps.madt::text = ANY(:madt)                                      ";

@@ -255,7 +255,7 @@ namespace HosReg.Tests.BusinessLogic
             Db.Exec("update current.psdangky set maba = 'RQBA' where mabn = 'RQ02'");
             Db.Exec("update current.khambenh set maba = 'RQBA' where mabn = 'RQ02'");
             Db.Exec("insert into current.bnnoitru (mabn, makb, maba, madt, madvvv, ngayvv, ngayrv, namvien, ravien) values ('RQ02', 'K1', 'RQBA', 'Q0', 'RQD', '2092-03-06 10:00', '2092-03-20 10:00', 0, 1)");
-            Db.Exec("insert into current.chuyenvien (mabn, makb, maba, malydocv, manv, ngaycv, socv, xoa) values ('RQ06', 'K1', '', 'RQLD', 'RQN1', '2092-03-10 11:00', 'CV1', 0)");
+            Db.Exec("insert into current.chuyenvien (mabn, makb, maba, malydocv, manv, ngaycv, socv, xoa) values ('RQ06', 'K1', '', 'RQLD', 'RQN1', '2092-03-10 11:00', 'CV1', 0), ('RQ06', 'K1', '', 'RQLD', 'RQN1', '2092-03-10 12:00', 'CV2', 1)");
 
             DataRow nv = Rows(new RegDmBenhNhan().GetLuotNhapVien(A, B, "", "3", false, false), "mabn", "RQ05").Single();
             Assert.Equal(new object[] { "Khoa RQ", "Phong RQB", "BHYT" }, new[] { nv["tendv"], nv["phongkham"], nv["tendt"] });
@@ -263,6 +263,8 @@ namespace HosReg.Tests.BusinessLogic
             Assert.Empty(Rows(new RegDmBenhNhan().GetLuotBANgoaiTru(A, B, "", "3", false, false, "0", ""), "mabn", "RQ02"));
             DataRow cv = Rows(new RegDmBenhNhan().GetLuotChuyenVien(A, B, "", "3", false, "", true, false), "mabn", "RQ06").Single();
             Assert.Equal(new object[] { "Vuot tuyen", "CV1", "Bs Mot" }, new[] { cv["tendv"], cv["socv"], cv["hotenbs"] });
+            // the quarter's list leaves the deleted transfer CV2 out too
+            Assert.Equal(new[] { "CV1" }, Rows(new RegDmBenhNhan().GetLuotChuyenVien(A, B, "", "2092", true, "", true, false), "mabn", "RQ06").Select(x => x["socv"]));
         }
 
         [Fact]
