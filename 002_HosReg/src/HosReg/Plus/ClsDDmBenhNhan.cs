@@ -1826,7 +1826,7 @@ WHERE COALESCE(PS.tiepnhan, '') =''
                 trans.Commit();
                 bOk = true;
             }
-            catch (NpgsqlException ex)
+            catch (Exception ex)
             {
                 trans.Rollback();
                 throw ex;
@@ -1894,8 +1894,9 @@ WHERE COALESCE(PS.tiepnhan, '') =''
                 trans.Commit();
                 bOk = true;
             }
-            catch (NpgsqlException ex)
+            catch (Exception ex)
             {
+                trans.Rollback();
                 throw ex;
             }
             return bOk;
@@ -2035,8 +2036,9 @@ WHERE COALESCE(PS.tiepnhan, '') =''
                 trans.Commit();
                 bOk = true;
             }
-            catch (NpgsqlException ex)
+            catch (Exception ex)
             {
+                trans.Rollback();
                 throw ex;
             }
             return bOk;
