@@ -1789,15 +1789,19 @@ namespace DataAccess.Adapters
         {
             int n;
             string sn = "";
+            trans = bsConn.BeginTransaction();
             try
             {
                 string sql1 = "";
+                // The lock makes another desk wait until this number is stored, so two desks never
+                // read the same max.
+                sql1 += " lock table " + ClsTableName.tbl_c_psdangky + " in share row exclusive mode;";
                 // max() runs on the stored text. The result is then parsed as an integer, so every
                 // number must be made of digits only.
                 sql1 += " select max(soluutru) as soluutru from " + ClsTableName.tbl_c_psdangky;
                 sql1 += " WHERE namkt=:namkt ";
 
-                cmd = new NpgsqlCommand(sql1, bsConn);
+                cmd = new NpgsqlCommand(sql1, bsConn, trans);
                 cmd.Parameters.AddWithValue("namkt", pNamkt);
 
                 // No number yet in the year gives max NULL and then "0", so n becomes 1.
@@ -1829,7 +1833,7 @@ namespace DataAccess.Adapters
                 sql1 += "   and COALESCE(soluutru, '') =''";
                 sql1 += "   and COALESCE(maba, '') ='';";
 
-                cmd = new NpgsqlCommand(sql1, bsConn);
+                cmd = new NpgsqlCommand(sql1, bsConn, trans);
                 cmd.Parameters.AddWithValue("soluutru", sn);
                 cmd.Parameters.AddWithValue("mabn", pMabn);
                 cmd.Parameters.AddWithValue("makb", pMakb);
@@ -1842,9 +1846,11 @@ namespace DataAccess.Adapters
                 {
                     sn = "";
                 }
+                trans.Commit();
             }
             catch (Exception ex)
             {
+                trans.Rollback();
                 throw ex;
             }
             return sn;

@@ -215,5 +215,29 @@ namespace HosReg.Tests.BusinessLogic
                 Assert.Equal("VSHKB1|Ly Hist", string.Join(",", dt.Select().Select(r => r["makb"] + "|" + r["hoten"])));
             }
         }
+
+        [Fact]
+        public void ArchiveNumbers_TwoDesksAtOnce_GetDifferentNumbers()
+        {
+            Doituong("VSA", 1);
+            Db.Exec("delete from current.psdangky where namkt = '2093'");
+            for (int i = 0; i < 40; i++)
+                Db.Exec("insert into current.psdangky (mabn, makb, madt, dain, thangkt, namkt) values ('VSA', :p0, 'VSA', 1, '1', '2093')", "VSAKB" + i);
+            // each desk has its own connection
+            RegPsDangKy[] desks = new RegPsDangKy[2];
+            Npgsql.NpgsqlConnection shared = LibraryApp.ClsConnection.conn;
+            for (int d = 0; d < 2; d++)
+            {
+                LibraryApp.ClsConnection.conn = (Npgsql.NpgsqlConnection)((ICloneable)shared).Clone();
+                LibraryApp.ClsConnection.conn.Open();
+                desks[d] = new RegPsDangKy();
+            }
+            LibraryApp.ClsConnection.conn = shared;
+            System.Threading.Tasks.Parallel.For(0, 2, d =>
+            {
+                for (int i = d; i < 40; i += 2) desks[d].CapSoLuuTru("VSA", "VSAKB" + i, "1", "2093");
+            });
+            Assert.Equal(40L, Db.Value("select count(distinct soluutru) from current.psdangky where namkt = '2093' and soluutru <> ''"));
+        }
     }
 }
